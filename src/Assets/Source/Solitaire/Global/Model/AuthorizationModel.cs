@@ -1,0 +1,6 @@
+namespace Solitaire.Global.Model
+{
+    public class AuthorizationModel
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Solitaire.Global.View
+{
+    public class DontDestroyObject : MonoBehaviour
+    {
+    }
+}
