@@ -59,7 +59,7 @@ namespace Solitaire.Friends.Controller {
             base.OnEnter(oldState);
             active = true;
 
-            FriendWaitingView.Player1.Init(Player.GetLocalParams(), null);
+            FriendWaitingView.Player1.Init(Player.GetLocalParams(), (Sprite)null);
             StaticModel.Billing.LoadAvatarTexture(
                 (tex, spr)=> {
                     FriendWaitingView.Player1.SetAvatar(spr, string.Empty);

@@ -1,6 +1,7 @@
 using DG.Tweening;
 using Solitaire.Advertisements;
 using Solitaire.Data;
+using Solitaire.Game.Animation;
 using Solitaire.Game.Model;
 using Solitaire.Game.Model.Commands;
 using Solitaire.Game.View;
@@ -484,7 +485,7 @@ namespace Solitaire.Game.Controller
 
 			for (int i = 0; i < Game.TableauPiles.Length; i++)
 			{
-				List<Model.Card> pileCards = Game.TableauPiles[i].PeekCards();
+				List<Model.Card> pileCards = Game.TableauPiles[i].PeekCards(0);
 				GameView.TableauPileViews[i].Init(pileCards, GameView.CardPool, Game.TableauPiles[i].ShowCardsIndex);
 			}
 			Game.Start();

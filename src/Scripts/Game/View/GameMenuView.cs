@@ -57,7 +57,7 @@ namespace Solitaire.Game.View
 
         public void InitPlayer1(Solitaire.Game.Model.Player player)
         {
-            Player1View.Init(player, null);
+            Player1View.Init(player, (Sprite)null);
             StaticModel.Billing.LoadAvatarTexture((texture, sprite) =>
                 {
                     AvatarLoader.AddTexture(texture, "1", (n, avaLoad) =>

@@ -3,8 +3,6 @@ using Solitaire.Data;
 using Solitaire.Global.Controller;
 using Solitaire.Global.View;
 using Solitaire.Network;
-using Solitaire.Storage.Model;
-using Solitaire.Storage.Model.XmlTypes;
 using UnityEngine;
 using UnityEngine.UI;
 

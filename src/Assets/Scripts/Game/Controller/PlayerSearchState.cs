@@ -4,8 +4,6 @@ using Solitaire.Game.View;
 using Solitaire.Global.Controller;
 using Solitaire.Global.View;
 using Solitaire.Network;
-using Solitaire.Storage.Model;
-using Solitaire.Storage.Model.XmlTypes;
 using System.Collections;
 
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
 using Solitaire.Advertisements;
-using Solitaire.Background;
 using Solitaire.Data;
 using Solitaire.Game.View;
 using Solitaire.Global.Controller;
 using Solitaire.Global.View;
-using Solitaire.Storage.Model;
-using Solitaire.Storage.Model.XmlTypes;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;

@@ -60,7 +60,7 @@ namespace Solitaire.MainMenu.Controller
 			OnDestroy();
 		}
 
-		void StaticModel_Billing_OnInfoUpdate(Protocol.AuthenticationProtocol.Response user)
+		void StaticModel_Billing_OnInfoUpdate(Global.Model.Protocol.AuthenticationProtocol.Response user)
 		{
 			DebugOut.Log("BILLING OFFER UPDATE");
 			if (user.offer >= 0)

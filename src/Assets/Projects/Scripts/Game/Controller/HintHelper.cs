@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Solitaire.Game.State;
 
 namespace Solitaire.Game.Controller
 {

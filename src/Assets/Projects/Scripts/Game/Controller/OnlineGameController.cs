@@ -13,7 +13,6 @@ namespace Solitaire.Game.Controller
     using Solitaire.Global.Model;
     using Solitaire.Global.View;
     using Solitaire.Network.Property;
-    using State;
     using View;
 
     public class OnlineGameController
@@ -156,7 +155,7 @@ namespace Solitaire.Game.Controller
 
         private void Controller_GameView_MenuView_NetworkTimer_OnTimeUpdate(ITimer obj)
         {
-            if (controller.Game.CurrentState != GameState.StateType.EndGame)
+            if (controller.Game.CurrentState != Model.Game.State.End)
             {
                 controller.GameView.MenuView.MagicButton.interactable = EnoughToBuyMagic && obj.TotalSeconds > 5;
             }
@@ -206,7 +205,7 @@ namespace Solitaire.Game.Controller
                 {
                     RivalPlayer.HasLeft = true;
                     RivalPlayer.Score = 0;
-                    if (controller.Game.CurrentState == GameState.StateType.EndGame)
+                    if (controller.Game.CurrentState == Model.Game.State.End)
                     {
                         controller.GameView.MenuView.InitPlayer2(null);
                     }

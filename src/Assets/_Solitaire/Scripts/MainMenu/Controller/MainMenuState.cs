@@ -9,8 +9,6 @@ using Solitaire.Global.Model.Protocol;
 using Solitaire.Network.Property;
 using ExitGames.Client.Photon;
 using Solitaire.Global.View;
-using Solitaire.Store.Controller;
-using Solitaire.Rules.Controller;
 using Solitaire.Utilities;
 using System;
 using Solitaire.Advertisements;

@@ -1,0 +1,148 @@
+// The engine's part of the start: composes the game's scenes in code, as the stand-in for Unity's scene files.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Solitaire.Data;
+using Solitaire.Friends.Controller;
+using Solitaire.Game.Controller;
+using Solitaire.Global.Controller;
+using Solitaire.Global.View;
+using Solitaire.Leaderboard.Controller;
+using Solitaire.Login.Controller;
+using Solitaire.MainMenu.Controller;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    public static class SceneSetup
+    {
+        static readonly Dictionary<string, int> ArraySizes = new Dictionary<string, int>
+        {
+            { "TableauPileViews", 7 }, { "CardPlaces", 4 }, { "images", 4 }, { "Cards", 4 },
+        };
+
+        public static void RegisterAll()
+        {
+            Register(Scenes.ProfileScene, typeof(StateController), typeof(LoginState), typeof(NotificationState));
+            Register(Scenes.MenuScene, typeof(StateControllerWithInvitation), typeof(MainMenuState), typeof(StoreState),
+                typeof(RulesState), typeof(OfferState), typeof(NotificationState), typeof(InvitationState));
+            Register(Scenes.GameScene, typeof(GameController), typeof(GameState), typeof(PauseState), typeof(SingleWinState),
+                typeof(PlayerSearchState), typeof(OnlineEndState), typeof(NotificationState), typeof(InvitationState));
+            Register(Scenes.LeaderboardScene, typeof(StateControllerWithInvitation), typeof(LeaderboardState),
+                typeof(NotificationState), typeof(InvitationState));
+            Register(Scenes.FriendsScene, typeof(StateControllerWithInvitation), typeof(FriendsState), typeof(VKFriendsState),
+                typeof(FriendWaitingState), typeof(NotificationState), typeof(InvitationState));
+        }
+
+        static void Register(string name, Type controller, params Type[] states)
+        {
+            EngineHost.RegisterScene(name, () => Build(name, controller, states));
+        }
+
+        static void Build(string name, Type controllerType, Type[] stateTypes)
+        {
+            var root = new GameObject(name);
+            root.SetActive(false);
+            var shared = new Dictionary<Type, Component>();
+            var controller = root.AddComponent(controllerType);
+            var states = new State[stateTypes.Length];
+            for (int i = 0; i < stateTypes.Length; i++)
+            {
+                var go = new GameObject(stateTypes[i].Name);
+                go.transform.SetParent(root.transform);
+                states[i] = (State)go.AddComponent(stateTypes[i]);
+                shared[stateTypes[i]] = states[i];
+            }
+            typeof(StateController).GetField("SceneStates", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, states);
+            if (name == Scenes.ProfileScene)
+            {
+                var screen = new GameObject("ScreenManager");
+                screen.SetActive(false);
+                Fill(screen.AddComponent<ScreenManager>(), shared);
+                screen.SetActive(true);
+            }
+            foreach (var state in states)
+                Fill(state, shared);
+            root.SetActive(true);
+        }
+
+        static IEnumerable<FieldInfo> SceneFields(Type type)
+        {
+            for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.IsPublic || f.IsDefined(typeof(SerializeField)))
+                        yield return f;
+        }
+
+        static void Fill(Component owner, Dictionary<Type, Component> shared)
+        {
+            foreach (var f in SceneFields(owner.GetType()))
+            {
+                var t = f.FieldType;
+                if (t.IsArray && f.GetValue(owner) == null)
+                {
+                    var e = t.GetElementType();
+                    if (!IsSceneType(e) && e != typeof(Color))
+                        continue;
+                    int size = ArraySizes.TryGetValue(f.Name, out var s) ? s : Solitaire.Network.Property.RoomDefaultParams.Bets.Length;
+                    var arr = Array.CreateInstance(e, size);
+                    for (int i = 0; i < size; i++)
+                        arr.SetValue(e == typeof(Color) ? (object)Color.white : Create(e, owner, f.Name + i, shared), i);
+                    f.SetValue(owner, arr);
+                }
+                else if (IsSceneType(t) && (f.GetValue(owner) as UnityEngine.Object) == null)
+                {
+                    f.SetValue(owner, shared.TryGetValue(t, out var existing) ? existing : Create(t, owner, f.Name, shared));
+                }
+            }
+            foreach (var b in ButtonFields(owner))
+                Wire(owner, b.Key, b.Value);
+        }
+
+        static bool IsSceneType(Type t)
+        {
+            return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
+        }
+
+        static object Create(Type t, Component owner, string name, Dictionary<Type, Component> shared)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(owner.transform);
+            if (name.Contains("Prefab"))
+                go.SetActive(false);
+            if (t == typeof(GameObject))
+                return go;
+            if (t == typeof(Transform))
+                return go.transform;
+            if (t.IsAbstract)
+                t = t.Assembly.GetTypes().First(c => t.IsAssignableFrom(c) && !c.IsAbstract);
+            var component = go.AddComponent(t);
+            if (typeof(State).IsAssignableFrom(t))
+                shared[t] = component;
+            Fill(component, shared);
+            if (component is SlidingMenu)
+                go.SetActive(false);
+            return component;
+        }
+
+        static IEnumerable<KeyValuePair<string, Button>> ButtonFields(Component owner)
+        {
+            foreach (var f in SceneFields(owner.GetType()))
+                if (f.FieldType == typeof(Button) && f.GetValue(owner) is Button b)
+                    yield return new KeyValuePair<string, Button>(f.Name, b);
+        }
+
+        // Wires a button to the view's CallOn method that names it, as the scene's onClick would.
+        static void Wire(Component owner, string field, Button button)
+        {
+            var key = field.Replace("Button", "").ToLowerInvariant();
+            var method = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .FirstOrDefault(m => m.Name.StartsWith("CallOn") && m.GetParameters().Length == 0
+                    && m.Name.ToLowerInvariant().Contains(key));
+            if (method != null && key.Length > 0)
+                button.onClick.AddListener(() => method.Invoke(owner, null));
+        }
+    }
+}

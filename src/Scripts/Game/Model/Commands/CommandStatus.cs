@@ -1,0 +1,7 @@
+namespace Solitaire.Game.Model.Commands
+{
+    public enum CommandStatus
+    {
+        Executed, Reverted, Canceled
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solitaire.Game.Model
+{
+    public enum Suit : byte
+    {
+        Clubs, Diamonds, Hearts, Spades
+    }
+}

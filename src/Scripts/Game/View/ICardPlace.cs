@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Solitaire.Game.View
+{
+    public interface ICardPlace
+    {
+        Transform transform { get; }
+
+        void PlaceCard(CardView card);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solitaire.Game.View
+{
+    public interface ICardReceiver
+    {
+        void OnCardDrop(CardView card);
+    }
+}

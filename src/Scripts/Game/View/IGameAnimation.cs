@@ -1,0 +1,7 @@
+namespace Solitaire.Game.View
+{
+    public interface IGameAnimation
+    {
+        void Play(GameView gameView);
+    }
+}

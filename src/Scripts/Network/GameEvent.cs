@@ -1,0 +1,7 @@
+namespace Solitaire.Network
+{
+    public enum GameEvent : byte
+    {
+        Game = 1
+    }
+}

@@ -1,0 +1,5 @@
+public enum OperationParameters : byte
+{
+    Code = 0,
+    Data = 1
+}

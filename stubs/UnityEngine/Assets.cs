@@ -1,0 +1,101 @@
+// Stand-in for Unity's assets and web access (WWW over real HTTP, Texture2D, Sprite, silent audio).
+using System;
+using System.Buffers.Binary;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class WWW : CustomYieldInstruction
+    {
+        private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        private volatile bool done;
+        private byte[] data = new byte[0];
+
+        public WWW(string url) : this(url, null)
+        {
+        }
+
+        public WWW(string url, byte[] postData)
+        {
+            Fetch(url, postData);
+        }
+
+        private async void Fetch(string url, byte[] postData)
+        {
+            try
+            {
+                HttpResponseMessage response;
+                if (postData == null)
+                    response = await client.GetAsync(url);
+                else
+                {
+                    var content = new ByteArrayContent(postData);
+                    content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+                    response = await client.PostAsync(url, content);
+                }
+                data = await response.Content.ReadAsByteArrayAsync();
+                if (!response.IsSuccessStatusCode)
+                    error = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+            }
+            done = true;
+        }
+
+        public bool isDone => done;
+
+        public string error { get; private set; }
+
+        public string text => Encoding.UTF8.GetString(data);
+
+        public Texture2D texture
+        {
+            get
+            {
+                var t = new Texture2D(2, 2);
+                t.LoadImage(data);
+                return t;
+            }
+        }
+
+        public override bool keepWaiting => !done;
+    }
+
+    public class Texture2D : Object
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public int width { get; private set; }
+
+        public int height { get; private set; }
+
+        internal bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
+                return false;
+            width = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16));
+            height = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
+            return true;
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public void Play()
+        {
+        }
+    }
+}

@@ -1,0 +1,40 @@
+// Stand-in for the VK plug-in's MiniJSON: parses JSON text into Dictionary<string, object>, List<object>, long, double, string, bool.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+
+namespace com.playGenesis.VkUnityPlugin.MiniJSON
+{
+    public static class Json
+    {
+        public static object Deserialize(string json)
+        {
+            if (json == null)
+                return null;
+            try
+            {
+                using (var document = JsonDocument.Parse(json))
+                    return Convert(document.RootElement);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        private static object Convert(JsonElement element)
+        {
+            long number;
+            switch (element.ValueKind)
+            {
+                case JsonValueKind.Object: return element.EnumerateObject().ToDictionary(p => p.Name, p => Convert(p.Value));
+                case JsonValueKind.Array: return element.EnumerateArray().Select(Convert).ToList();
+                case JsonValueKind.String: return element.GetString();
+                case JsonValueKind.Number: return element.TryGetInt64(out number) ? (object)number : element.GetDouble();
+                case JsonValueKind.True: return true;
+                case JsonValueKind.False: return false;
+                default: return null;
+            }
+        }
+    }
+}
