@@ -1,4 +1,4 @@
-// Stand-in for the Photon game server behind PUN: a plain in-process server (lobby, rooms, properties, events, server time, custom operations, simulated opponents).
+// Stand-in for Photon PUN's game server: a plain in-process server (lobby, rooms, properties, events, server time, custom operations, simulated opponents).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -93,7 +93,7 @@ public class AuthenticationValues
         UserId = userId;
     }
 
-    public string UserId { get; set; }
+    public string UserId { get; private set; }
 }
 
 public class PhotonPlayer
@@ -117,7 +117,6 @@ public class Room
 public class RoomOptions
 {
     public bool IsVisible = true;
-    public byte MaxPlayers;
     public Hashtable CustomRoomProperties;
 }
 

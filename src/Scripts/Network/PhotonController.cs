@@ -59,7 +59,7 @@ namespace Solitaire.Network
         public bool CreateRoom(bool visible)
         {
             SetLocalPlayer();
-            var options = new RoomOptions { IsVisible = visible, MaxPlayers = 2, CustomRoomProperties = BetProperties() };
+            var options = new RoomOptions { IsVisible = visible, CustomRoomProperties = BetProperties() };
             return PhotonNetwork.CreateRoom(null, options, DefaultLobby);
         }
 
