@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using com.playGenesis.VkUnityPlugin;
+using Facebook.Unity;
 using Solitaire.Data;
 using Solitaire.Game.View;
 using Solitaire.Global.Controller;
@@ -22,6 +24,11 @@ namespace Example
         {
             var billing = new BillingServer(IPSettings.BillingPort);
             billing.Start();
+            // The world around: the VK and Facebook friends who play are online on the game server.
+            foreach (var u in VkApi.Users.Where(u => u.Plays).Skip(1))
+                GameServer.Friends.Add(new NetworkingPeerExtension.Friend { id = (int)u.Id, username = u.FirstName + " " + u.LastName });
+            foreach (var u in FB.Users.Where(u => u.Plays).Skip(1))
+                GameServer.Friends.Add(new NetworkingPeerExtension.Friend { id = int.Parse(u.Id), username = u.Name });
             SceneSetup.RegisterAll();
             UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.ProfileScene);
             var lines = new BlockingCollection<string>();
@@ -63,7 +70,9 @@ namespace Example
                     case "show": Console.WriteLine(Show()); break;
                     case "quit": Application.Quit(); break;
                     case "call": Console.WriteLine(Call(words[1], words.Skip(2).ToArray())); break;
-                    default: Console.WriteLine("commands: call Type.Method [args], wait SECONDS, key NAME, show, quit"); break;
+                    case "click": Console.WriteLine(Click(words[1])); break;
+                    case "push": OneSignal.Deliver(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(p => p[0], p => (object)p[1])); break;
+                    default: Console.WriteLine("commands: call Type.Method [args], click NAME, push KEY=VALUE..., wait SECONDS, key NAME, show, quit"); break;
                 }
             }
             catch (Exception e)
@@ -74,21 +83,61 @@ namespace Example
         }
 
         // Invokes a public method of the active component of that type, as the scene's button would.
+        // "Type#N" picks the N-th active one, "Type#Name" the one of that name or text (spaces left out),
+        // e.g. Toggle#MagnetButton, CardView#SevenofSpades; a pointer event is given as "x,y".
         public static string Call(string target, string[] args)
         {
             int dot = target.LastIndexOf('.');
-            string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-            var component = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-                .FirstOrDefault(c => c.GetType().Name == typeName && c.isActiveAndEnabled);
-            if (component == null)
+            string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1), key = null;
+            if (typeName.Contains('#'))
+            {
+                key = typeName.Substring(typeName.IndexOf('#') + 1);
+                typeName = typeName.Substring(0, typeName.IndexOf('#'));
+            }
+            var active = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(c => c.GetType().Name == typeName && c.isActiveAndEnabled);
+            var component = key == null ? active.FirstOrDefault() : int.TryParse(key, out int n)
+                ? active.ElementAtOrDefault(n) : active.FirstOrDefault(c => c.name == key || c.ToString().Replace(" ", "") == key);
+            // Without such a component, a static class of that name (e.g. the stand-in GameServer) is called as its host would,
+            // or the object one of its properties holds (e.g. StaticModel.VK).
+            var path = typeName.Split('.');
+            var type = component != null ? component.GetType()
+                : typeof(GameServer).Assembly.GetTypes().FirstOrDefault(t => t.Name == path[0] && t.IsAbstract && t.IsSealed);
+            if (type == null)
                 return "no active " + typeName;
-            var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            object owner = component;
+            foreach (var property in path.Skip(1))
+                type = (owner = type.GetProperty(property).GetValue(owner)).GetType();
+            var method = type.GetMethods((owner != null ? BindingFlags.Instance : BindingFlags.Static) | BindingFlags.Public)
                 .First(m => m.Name == methodName && m.GetParameters().Length == args.Length);
             var values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum
                 ? Enum.Parse(p.ParameterType, args[i])
+                : p.ParameterType == typeof(UnityEngine.EventSystems.PointerEventData) ? Pointer(args[i])
                 : Convert.ChangeType(args[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            var result = method.Invoke(component, values);
+            var result = method.Invoke(owner, values);
+            if (result is System.Collections.IEnumerable list && !(result is string))
+                result = list.Cast<object>().Count() + ": " + string.Join(", ", list.Cast<object>());
             return "called " + target + (result != null ? " -> " + result : "");
+        }
+
+        static object Pointer(string xy)
+        {
+            var v = xy.Split(',').Select(a => float.Parse(a, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new UnityEngine.EventSystems.PointerEventData { position = new Vector2(v[0], v[1]) };
+        }
+
+        // Taps the active button (or flips the toggle) of that name, as a touch on the screen would.
+        public static string Click(string name)
+        {
+            var target = UnityEngine.Object.FindObjectsOfType<Selectable>()
+                .FirstOrDefault(s => s.name == name && s.gameObject.activeInHierarchy && s.interactable);
+            if (target is Toggle toggle)
+                toggle.isOn = !toggle.isOn;
+            else if (target is Button button)
+                button.onClick.Invoke();
+            else
+                return "no active " + name;
+            return "clicked " + name;
         }
 
         // What the screen holds: the active state, the active texts and buttons, the cards face up or down.

@@ -20,7 +20,26 @@ namespace Example
     {
         static readonly Dictionary<string, int> ArraySizes = new Dictionary<string, int>
         {
-            { "TableauPileViews", 7 }, { "CardPlaces", 4 }, { "images", 4 }, { "Cards", 4 },
+            { "TableauPileViews", 7 }, { "CardPlaces", 4 }, { "foundationCards", 4 }, { "images", 4 }, { "Cards", 4 },
+            { "BuyCoinsButtons", Solitaire.IAP.IAPComponent.Quantities.Length },
+        };
+
+        // Components the scene files put on some buttons beside the Button.
+        static readonly Dictionary<string, Type> ButtonExtras = new Dictionary<string, Type>
+        {
+            { "GetCoinsButton", typeof(RewardedButton) }, { "FreeCoinsButton", typeof(RewardedButton) },
+        };
+
+        // Where the game scene puts its top row (stock, foundation) above the piles; array elements stand side by side.
+        static readonly Dictionary<string, Vector3> Places = new Dictionary<string, Vector3>
+        {
+            { "StockWasteView", new Vector3(0, 200, 0) }, { "FoundationView", new Vector3(300, 200, 0) },
+        };
+
+        // Plain values the scene files give to serialized fields (the loader's pulse).
+        static readonly Dictionary<string, object> Values = new Dictionary<string, object>
+        {
+            { "startScale", Vector3.one }, { "endScale", new Vector3(1.3f, 1.3f, 1) }, { "halfDuration", 0.4f }, { "delay", 0.1f },
         };
 
         public static void RegisterAll()
@@ -63,6 +82,12 @@ namespace Example
                 Fill(screen.AddComponent<ScreenManager>(), shared);
                 screen.SetActive(true);
             }
+            if (name == Scenes.MenuScene)
+            {
+                var version = new GameObject("VersionText");
+                version.transform.SetParent(root.transform);
+                version.AddComponent<VersionText>();
+            }
             foreach (var state in states)
                 Fill(state, shared);
             root.SetActive(true);
@@ -89,16 +114,46 @@ namespace Example
                     int size = ArraySizes.TryGetValue(f.Name, out var s) ? s : Solitaire.Network.Property.RoomDefaultParams.Bets.Length;
                     var arr = Array.CreateInstance(e, size);
                     for (int i = 0; i < size; i++)
-                        arr.SetValue(e == typeof(Color) ? (object)Color.white : Create(e, owner, f.Name + i, shared), i);
+                        arr.SetValue(e == typeof(Color) ? (object)Color.white : Create(e, owner, f.Name + i, shared, new Vector3(i * 100, 0, 0)), i);
                     f.SetValue(owner, arr);
                 }
                 else if (IsSceneType(t) && (f.GetValue(owner) as UnityEngine.Object) == null)
                 {
-                    f.SetValue(owner, shared.TryGetValue(t, out var existing) ? existing : Create(t, owner, f.Name, shared));
+                    f.SetValue(owner, shared.TryGetValue(t, out var existing) ? existing
+                        : Create(t, owner, f.Name, shared, Places.TryGetValue(f.Name, out var at) ? at : Vector3.zero));
                 }
+                else if (Values.TryGetValue(f.Name, out var v) && v.GetType() == t)
+                    f.SetValue(owner, v);
+            }
+            // A toggle XToggle sets the view's XEnabled, as the scene's onValueChanged would.
+            foreach (var f in SceneFields(owner.GetType()))
+                if (f.GetValue(owner) is Toggle toggle && owner.GetType().GetProperty(f.Name.Replace("Toggle", "Enabled")) is PropertyInfo p)
+                    toggle.onValueChanged.AddListener(v => p.SetValue(owner, v));
+            // A toggle XButton sets the scene's bool property ending in X (MagnetButton: AutoMagnet), as the scene's onValueChanged would.
+            foreach (var f in SceneFields(owner.GetType()))
+                if (f.GetValue(owner) is Toggle button && f.Name.EndsWith("Button"))
+                    button.onValueChanged.AddListener(v => UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().SelectMany(c => c.GetType()
+                        .GetProperties().Where(p => p.PropertyType == typeof(bool) && p.DeclaringType == c.GetType()
+                            && p.Name.EndsWith(f.Name.Replace("Button", ""))).Select(p => (c, p))).ToList().ForEach(x => x.p.SetValue(x.c, v)));
+            // A view's toggles join its ToggleGroup and call its CallOn...Toggle...(int) with their place, as the scene's would.
+            var group = SceneFields(owner.GetType()).Select(f => f.GetValue(owner)).OfType<ToggleGroup>().FirstOrDefault();
+            var onToggle = owner.GetType().GetMethods().FirstOrDefault(m => m.Name.StartsWith("CallOn") && m.Name.Contains("Toggle")
+                && m.GetParameters().Select(a => a.ParameterType).SequenceEqual(new[] { typeof(int) }));
+            var toggles = SceneFields(owner.GetType()).Select(f => f.GetValue(owner))
+                .SelectMany(v => v as Toggle[] ?? (v is Toggle t ? new[] { t } : new Toggle[0])).ToArray();
+            for (int i = 0; group != null && i < toggles.Length; i++)
+            {
+                int place = i;
+                toggles[i].group = group;
+                if (onToggle != null)
+                    toggles[i].onValueChanged.AddListener(v => onToggle.Invoke(owner, new object[] { place }));
             }
             foreach (var b in ButtonFields(owner))
+            {
                 Wire(owner, b.Key, b.Value);
+                if (ButtonExtras.TryGetValue(b.Key, out var extra))
+                    b.Value.gameObject.AddComponent(extra);
+            }
         }
 
         static bool IsSceneType(Type t)
@@ -106,10 +161,11 @@ namespace Example
             return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
         }
 
-        static object Create(Type t, Component owner, string name, Dictionary<Type, Component> shared)
+        static object Create(Type t, Component owner, string name, Dictionary<Type, Component> shared, Vector3 at)
         {
             var go = new GameObject(name);
             go.transform.SetParent(owner.transform);
+            go.transform.localPosition = at;
             if (name.Contains("Prefab"))
                 go.SetActive(false);
             if (t == typeof(GameObject))
@@ -134,13 +190,15 @@ namespace Example
                     yield return new KeyValuePair<string, Button>(f.Name, b);
         }
 
-        // Wires a button to the view's CallOn method that names it, as the scene's onClick would.
+        // Wires a button to the view's CallOn method that names it (or to its only one, when it has one button),
+        // as the scene's onClick would.
         static void Wire(Component owner, string field, Button button)
         {
             var key = field.Replace("Button", "").ToLowerInvariant();
-            var method = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .FirstOrDefault(m => m.Name.StartsWith("CallOn") && m.GetParameters().Length == 0
-                    && m.Name.ToLowerInvariant().Contains(key));
+            var methods = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .Where(m => m.Name.StartsWith("CallOn") && m.GetParameters().Length == 0).ToArray();
+            var method = methods.FirstOrDefault(m => m.Name.ToLowerInvariant().Contains(key))
+                ?? (methods.Length == 1 && ButtonFields(owner).Count() == 1 ? methods[0] : null);
             if (method != null && key.Length > 0)
                 button.onClick.AddListener(() => method.Invoke(owner, null));
         }

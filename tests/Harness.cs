@@ -25,6 +25,7 @@ namespace Tests
         public Harness(string scene = Scenes.ProfileScene, string prefsFile = null)
         {
             EngineHost.Reset();
+            GameServer.Reset();
             typeof(StaticModel).GetProperty("SavedGame").SetValue(null, null);
             PlayerPrefs.FilePath = PrefsFile = prefsFile ?? PrefsFile;
             var listener = new TcpListener(IPAddress.Loopback, 0);

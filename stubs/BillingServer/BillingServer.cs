@@ -85,6 +85,7 @@ public class BillingServer
             using (var response = context.Response)
             {
                 byte[] body = avatarPng;
+                response.KeepAlive = false;
                 response.ContentType = "image/png";
                 string path = context.Request.Url.AbsolutePath;
                 if (!path.StartsWith("/avatar/"))

@@ -1,3 +1,5 @@
+using Solitaire.Global.Model.Protocol;
+
 namespace Solitaire.Global.Model
 {
     public static class StaticModel
@@ -30,6 +32,10 @@ namespace Solitaire.Global.Model
             VK = new VKModel();
             VK.Init();
             Facebook = new FacebookModel();
+            VK.OnLoggedVK += userId => VK.GetUserInfo();
+            VK.OnGotVKUserInfo += user => Billing.LoginBilling(new AuthenticationProtocol.Request(
+                string.Format("{0} {1}", user.first_name, user.last_name), 1, user.id.ToString(), user.photo_200));
+            Facebook.OnLoggedIn += user => Billing.LoginBilling(new AuthenticationProtocol.Request(user.Name, 2, user.Id, user.Avatar));
         }
     }
 }

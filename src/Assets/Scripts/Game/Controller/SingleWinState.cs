@@ -66,6 +66,7 @@ namespace Solitaire.Game.Controller
 
 		void SingleWinView_OnRestartPressed()
 		{
+			GameState.Restart();
 			GoToState(GameState.StateName);
 		}
 
