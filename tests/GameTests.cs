@@ -109,13 +109,13 @@ namespace Tests
             using (new Harness())
             {
                 var game = new Game(new CardDistributionGenerator(5), true);
-                int moves = 0, idle = 0, score = 0;
+                int moves = 0, best = 0;
                 game.OnCommandExecuted += c => moves++;
                 game.Start();
                 new BotPlayer(game, new GameObject("Bot").AddComponent<MonoBehaviour>()).StartGame();
-                for (; !game.CheckWin() && idle < 200; idle = game.Score > score ? 0 : idle + 1)
+                for (int idle = 0; !game.CheckWin() && idle < 200; idle = game.Score > best ? 0 : idle + 1)
                 {
-                    score = game.Score;
+                    best = System.Math.Max(best, game.Score);
                     EngineHost.Frame(1);
                 }
                 int foundation = Enumerable.Range(0, 4).Sum(s => (int)game.Foundation.GetCardRank((Suit)s));

@@ -52,9 +52,9 @@ namespace Tests
                 Assert.Equal(new[] { "1 Ann", "2 Bob", "3 Cid", "4 Guest *" }, Rows());
                 foreach (var toggle in new[] { "WeekToggle", "MonthToggle", "AllTimeToggle" })
                 {
-                    Click(h, toggle);
-                    System.Console.WriteLine("DBG after click " + toggle + " " + Rows().Length);
-                    h.Until(() => { System.Console.WriteLine("DBG " + Rows().Length + " " + view.ThirdPlace.gameObject.activeSelf); return Rows().Length == 4 && view.ThirdPlace.gameObject.activeSelf; });
+                    Assert.StartsWith("clicked", Program.Click(toggle));
+                    Assert.Empty(Rows());
+                    h.Until(() => Rows().Length == 4 && view.ThirdPlace.gameObject.activeSelf);
                 }
                 Click(h, "ReturnButton");
                 h.Until(() => h.State == MainMenuState.StateName);

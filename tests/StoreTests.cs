@@ -174,6 +174,7 @@ namespace Tests
             using (var h = Menu())
             {
                 var ads = AdController.Instance;
+                ads.InterstitialRetryTime = 5;
                 AdRequest.FailLoading = true;
                 try
                 {
