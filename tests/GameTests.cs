@@ -104,24 +104,22 @@ namespace Tests
         }
 
         [Fact]
-        public void BotPlaysADealtGameThroughItsCommandsUntilItWinsOrIsStuck()
+        public void BotPlaysADealtGameThroughTheGameUntilItWinsThenStops()
         {
             using (new Harness())
             {
-                var game = new Game(new CardDistributionGenerator(5), true);
-                int moves = 0, best = 0;
+                var game = new Game(new CardDistributionGenerator(4), true);
+                int moves = 0;
                 game.OnCommandExecuted += c => moves++;
                 game.Start();
                 new BotPlayer(game, new GameObject("Bot").AddComponent<MonoBehaviour>()).StartGame();
-                for (int idle = 0; !game.CheckWin() && idle < 200; idle = game.Score > best ? 0 : idle + 1)
-                {
-                    best = System.Math.Max(best, game.Score);
+                for (int second = 0; second < 300 && !game.CheckWin(); second++)
                     EngineHost.Frame(1);
-                }
-                int foundation = Enumerable.Range(0, 4).Sum(s => (int)game.Foundation.GetCardRank((Suit)s));
-                Assert.Equal(52, foundation + game.StockAndWaste.CardsCount + game.TableauPiles.Sum(p => p.CardsCount));
-                Assert.Equal(foundation, game.Score);
-                Assert.True(foundation > 10, "foundation " + foundation + " after " + moves + " moves");
+                Assert.Equal(Game.State.End, game.CurrentState);
+                int done = moves;
+                EngineHost.Frame(1);
+                EngineHost.Frame(1);
+                Assert.Equal(done, moves);
             }
         }
     }

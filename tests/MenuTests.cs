@@ -68,6 +68,7 @@ namespace Tests
             {
                 string error = null;
                 Solitaire.Global.Model.StaticModel.Billing.OnLeaderboardError += e => error = e;
+                Click(h, "WeekToggle");
                 h.Until(() => error != null);
                 Assert.Equal("UNKNOWN_USER", error);
                 Assert.Empty(Rows());

@@ -117,7 +117,7 @@ namespace Solitaire.Friends.Controller {
             if(!active) {
                 return;
             }
-            CreateRoom();
+            StartCoroutine(CreateRoom());
         }
 
         private void PhotonComponent_OnPhotonCreateRoomFailedEvent(object[] obj) {
