@@ -30,6 +30,12 @@ namespace Example
             { "GetCoinsButton", typeof(RewardedButton) }, { "FreeCoinsButton", typeof(RewardedButton) },
         };
 
+        // Buttons whose scene onClick also calls the scene's GameState.
+        static readonly Dictionary<string, string> GameActions = new Dictionary<string, string>
+        {
+            { "UndoButton", "Undo" }, { "MagicButton", "DoMagic" }, { "HintButton", "Hint" },
+        };
+
         // Where the game scene puts its top row (stock, foundation) above the piles; array elements stand side by side.
         static readonly Dictionary<string, Vector3> Places = new Dictionary<string, Vector3>
         {
@@ -151,6 +157,8 @@ namespace Example
             foreach (var b in ButtonFields(owner))
             {
                 Wire(owner, b.Key, b.Value);
+                if (GameActions.TryGetValue(b.Key, out var action) && shared.TryGetValue(typeof(GameState), out var game))
+                    b.Value.onClick.AddListener(() => typeof(GameState).GetMethod(action).Invoke(game, null));
                 if (ButtonExtras.TryGetValue(b.Key, out var extra))
                     b.Value.gameObject.AddComponent(extra);
             }
