@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Solitaire.Data;
 using Solitaire.Game.Controller;
 using Solitaire.Game.Model;
@@ -112,7 +113,9 @@ namespace Tests
                 int moves = 0;
                 game.OnCommandExecuted += c => moves++;
                 game.Start();
-                new BotPlayer(game, new GameObject("Bot").AddComponent<MonoBehaviour>()).StartGame();
+                var bot = new BotPlayer(game, new GameObject("Bot").AddComponent<MonoBehaviour>());
+                typeof(BotPlayer).GetField("random", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bot, new System.Random(1));
+                bot.StartGame();
                 for (int second = 0; second < 300 && !game.CheckWin(); second++)
                     EngineHost.Frame(1);
                 Assert.Equal(Game.State.End, game.CurrentState);

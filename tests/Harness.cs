@@ -48,13 +48,13 @@ namespace Tests
             }
         }
 
-        // Steps frames until done; web and game-server answers take real time, so at least 10 s of it are given too.
+        // Steps frames until done; web and game-server answers take real time, so as many seconds of it (at least 10) are given too.
         public void Until(Func<bool> done, float maxSeconds = 15)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             for (float t = 0; !done(); t += 1f / 30)
             {
-                Assert.True(t < maxSeconds || clock.Elapsed.TotalSeconds < 10, "timed out; screen:\n" + Program.Show());
+                Assert.True(t < maxSeconds || clock.Elapsed.TotalSeconds < Math.Max(10, maxSeconds), "timed out; screen:\n" + Program.Show());
                 EngineHost.Frame(1f / 30);
                 Thread.Sleep(1);
             }

@@ -68,8 +68,8 @@ namespace Tests
 
                 h.Call("GameState.DoMagic");
                 h.Until(() => Menu(h).Player1View.ScoreText.text == "1" && Menu(h).Player1View.Coins.text == "900");
-                h.Until(() => Menu(h).Player2View.ScoreText.text != "0");
-                h.Until(() => Foundation(h).Any(c => c.Card != null));
+                h.Until(() => Menu(h).Player2View.ScoreText.text != "0", Server);
+                h.Until(() => Foundation(h).Any(c => c.Card != null), Server);
 
                 h.Call("GameState.GoToPauseMenu");
                 h.Call("PauseMenuView.CallOnEndGame");
