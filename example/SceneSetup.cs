@@ -20,7 +20,7 @@ namespace Example
     {
         static readonly Dictionary<string, int> ArraySizes = new Dictionary<string, int>
         {
-            { "TableauPileViews", 7 }, { "CardPlaces", 4 }, { "foundationCards", 4 }, { "images", 4 }, { "Cards", 4 },
+            { "TableauPileViews", 7 }, { "CardPlaces", 4 }, { "foundationCards", 4 }, { "images", 4 },
             { "BuyCoinsButtons", Solitaire.IAP.IAPComponent.Quantities.Length },
         };
 
@@ -96,6 +96,9 @@ namespace Example
             }
             foreach (var state in states)
                 Fill(state, shared);
+            // The game scene's magnet toggle switches the auto-magnet, as its onValueChanged would.
+            if (states[0] is GameState game)
+                game.GameView.MenuView.MagnetButton.onValueChanged.AddListener(v => game.AutoMagnetComponent.AutoMagnet = v);
             root.SetActive(true);
         }
 
@@ -135,12 +138,6 @@ namespace Example
             foreach (var f in SceneFields(owner.GetType()))
                 if (f.GetValue(owner) is Toggle toggle && owner.GetType().GetProperty(f.Name.Replace("Toggle", "Enabled")) is PropertyInfo p)
                     toggle.onValueChanged.AddListener(v => p.SetValue(owner, v));
-            // A toggle XButton sets the scene's bool property ending in X (MagnetButton: AutoMagnet), as the scene's onValueChanged would.
-            foreach (var f in SceneFields(owner.GetType()))
-                if (f.GetValue(owner) is Toggle button && f.Name.EndsWith("Button"))
-                    button.onValueChanged.AddListener(v => UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().SelectMany(c => c.GetType()
-                        .GetProperties().Where(p => p.PropertyType == typeof(bool) && p.DeclaringType == c.GetType()
-                            && p.Name.EndsWith(f.Name.Replace("Button", ""))).Select(p => (c, p))).ToList().ForEach(x => x.p.SetValue(x.c, v)));
             // A view's toggles join its ToggleGroup and call its CallOn...Toggle...(int) with their place, as the scene's would.
             var group = SceneFields(owner.GetType()).Select(f => f.GetValue(owner)).OfType<ToggleGroup>().FirstOrDefault();
             var onToggle = owner.GetType().GetMethods().FirstOrDefault(m => m.Name.StartsWith("CallOn") && m.Name.Contains("Toggle")

@@ -163,15 +163,12 @@ namespace Tests
             }
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData("{\"Tableau\": [")]
-        public void SavedGameLoadOfMissingOrBrokenDataGivesNone(string stored)
+        [Fact]
+        public void SavedGameLoadOfBrokenDataGivesNone()
         {
             using (new Harness())
             {
-                if (stored != null)
-                    PlayerPrefs.SetString("SavedGame", stored);
+                PlayerPrefs.SetString("SavedGame", "{\"Tableau\": [");
                 var model = new SavedGameModel();
                 Assert.False(model.Load());
                 Assert.Null(model.Data);

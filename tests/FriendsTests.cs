@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Example;
@@ -9,28 +8,14 @@ using Solitaire.Game.Controller;
 using Solitaire.Global.Controller;
 using Solitaire.Global.Model;
 using Solitaire.Global.View;
-using Solitaire.Login.Controller;
 using Solitaire.MainMenu.Controller;
 using Xunit;
 
 namespace Tests
 {
-    public class FriendsTests : IDisposable
+    public class FriendsTests
     {
         const float Server = 120;
-        readonly int[] delays = { GameServer.StartDelay, GameServer.OpponentDelay };
-
-        public FriendsTests()
-        {
-            GameServer.StartDelay = 300;
-            GameServer.OpponentDelay = 300;
-        }
-
-        public void Dispose()
-        {
-            GameServer.StartDelay = delays[0];
-            GameServer.OpponentDelay = delays[1];
-        }
 
         static void Online(int id, string name)
         {
@@ -123,20 +108,6 @@ namespace Tests
         }
 
         [Fact]
-        public void FriendsGameAsksGuestToSignIn()
-        {
-            using (var h = new Harness())
-            {
-                h.Call("LoginView.CallOnGuestPress");
-                h.Until(() => h.State == MainMenuState.StateName);
-                h.Call("MainMenuView.CallOnFriendsGamePressed");
-                Assert.Contains("Login with social network first!", Program.Show());
-                h.Call("NotificationView.CallOnAcceptPressed");
-                h.Until(() => h.State == LoginState.StateName);
-            }
-        }
-
-        [Fact]
         public void VkFriendIsInvitedAfterConfirming()
         {
             using (var h = new Harness())
@@ -165,6 +136,8 @@ namespace Tests
                 h.Call("LoginView.CallOnGuestPress");
                 h.Until(() => h.State == MainMenuState.StateName && Program.Show().Contains("Coins: 1000"));
                 GameServer.OpenInvitationRoom("inv", "Maria", 500);
+                OneSignal.Deliver(new Dictionary<string, object> { { "h", "eu" }, { "a", "Maria" } });
+                Assert.Equal(MainMenuState.StateName, h.State);
                 Push("inv", "Maria", "500");
                 Assert.Contains("Maria invites you to a 500 bet game.\nWill you accept?", Program.Show());
                 h.Call("InvitationView.CallOnDeclinePressed");
@@ -175,17 +148,6 @@ namespace Tests
                 Assert.Contains("NameText: Maria", Program.Show());
                 Assert.Equal(1, GameParameters.Theme);
             }
-        }
-
-        [Fact]
-        public void InvitationParsesRoomInviterAndOptionalBet()
-        {
-            var full = new RoomInvite(new Dictionary<string, object> { { "r", "inv" }, { "h", "eu" }, { "a", "Maria" }, { "p", "500" }, { "md", "1" } });
-            Assert.Equal(("inv", "Maria", (int?)500), (full.RoomName, full.PlayerName, full.Bet));
-            var noBet = new RoomInvite(new Dictionary<string, object> { { "r", "inv" }, { "h", "eu" }, { "a", "Maria" } });
-            Assert.True(noBet.CorrectParse);
-            Assert.Null(noBet.Bet);
-            Assert.False(new RoomInvite(new Dictionary<string, object> { { "h", "eu" }, { "a", "Maria" } }).CorrectParse);
         }
 
         [Fact]

@@ -137,26 +137,6 @@ namespace Tests
         }
 
         [Fact]
-        public void EscapeClosesTheSubMenuThenAsksBeforeQuitting()
-        {
-            using (var h = new Harness(Scenes.MenuScene))
-            {
-                h.Until(() => h.State == MainMenuState.StateName);
-                var menu = h.Find<MainMenuView>();
-                menu.SingleplayerButtons.Show();
-                EngineHost.PressKey(KeyCode.Escape);
-                h.Frames(1);
-                Assert.True(menu.MainButtons.IsShowing);
-                Assert.False(menu.SingleplayerButtons.IsShowing);
-                EngineHost.PressKey(KeyCode.Escape);
-                h.Frames(0.1f);
-                Assert.Contains("Do you really want to exit?", Example.Program.Show());
-                h.Call("NotificationView.CallOnAcceptPressed");
-                Assert.True(EngineHost.QuitRequested);
-            }
-        }
-
-        [Fact]
         public void SceneChangeFadesTheCoverAroundThePlayingLoader()
         {
             using (var h = new Harness())

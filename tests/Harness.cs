@@ -26,6 +26,8 @@ namespace Tests
         {
             EngineHost.Reset();
             GameServer.Reset();
+            // The game server opens and fills rooms quickly here; a test may set other timings after this.
+            (GameServer.StartDelay, GameServer.OpponentDelay, GameServer.GameDuration, GameServer.ServerInteraction) = (300, 300, 300000, 0);
             typeof(StaticModel).GetProperty("SavedGame").SetValue(null, null);
             PlayerPrefs.FilePath = PrefsFile = prefsFile ?? PrefsFile;
             var listener = new TcpListener(IPAddress.Loopback, 0);

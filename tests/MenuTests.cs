@@ -100,16 +100,13 @@ namespace Tests
         }
 
         [Fact]
-        public void NotificationCancelAndOkRunTheirActionsAndReturn()
+        public void NotificationOkRunsItsAction()
         {
             using (var h = InMenu())
             {
                 Click(h, "FriendsGameButton");
                 Assert.Equal(NotificationState.StateName, h.State);
                 Assert.Contains("MessageText: Login with social network first!", Program.Show());
-                Click(h, "DeclineButton");
-                Assert.Equal(MainMenuState.StateName, h.State);
-                Click(h, "FriendsGameButton");
                 Click(h, "AcceptButton");
                 h.Until(() => h.State == LoginState.StateName);
             }

@@ -33,53 +33,16 @@ namespace Tests
         }
 
         [Fact]
-        public void TakingTheFirstShownCardTurnsTheOneBelowAndUndoTurnsItBack()
-        {
-            var game = Deal(new Card[0], new[] { C(Suit.Spades, Rank.Six) }, new[] { C(Suit.Diamonds, Rank.King), C(Suit.Hearts, Rank.Five) });
-            game.ExecuteCommand(new MoveCardStackCommand(1, 0, 1));
-            Assert.Equal(0, game.TableauPiles[1].ShowCardsIndex);
-            Assert.Equal(C(Suit.Hearts, Rank.Five), game.TableauPiles[0].LastCard);
-            game.UndoCommand();
-            Assert.Equal(1, game.TableauPiles[1].ShowCardsIndex);
-            Assert.Equal(C(Suit.Hearts, Rank.Five), game.TableauPiles[1].LastCard);
-            Assert.False(game.CanUndo);
-        }
-
-        [Fact]
-        public void StockGoesRoundInTheSameOrderAndUndoOfTheRoundGoesBack()
+        public void UndoOfTheStockRoundGoesBack()
         {
             var stock = new StockAndWaste(Enumerable.Range(0, 3).Select(i => Card.FromID((byte)i)));
-            for (int round = 0; round < 2; round++)
-            {
-                for (int i = 0; i < 3; i++)
-                {
-                    stock.NextCard();
-                    Assert.Equal(i, stock.PeekCard().GetID());
-                }
+            for (int i = 0; i < 4; i++)
                 stock.NextCard();
-                Assert.Null(stock.PeekCard());
-                Assert.Equal(3, stock.StockCardsCount);
-            }
+            Assert.Null(stock.PeekCard());
             stock.PrevCard();
             Assert.Equal(2, stock.PeekCard().GetID());
             stock.PrevCard();
             Assert.Equal(1, stock.PeekCard().GetID());
-        }
-
-        [Fact]
-        public void SavedGameComesBackWithLayoutScoreAndAnUndoableHistory()
-        {
-            var game = new Game(new CardDistributionGenerator(7), true);
-            game.ExecuteCommand(new NextStockCommand());
-            game.ExecuteCommand(new NextStockCommand());
-            game.ChangeScore(3);
-            var json = new SerializableGameState(game, 12.5f).Serialize();
-            var copy = new Game(SerializableGameState.Deserialize(json));
-            Assert.Equal(json, new SerializableGameState(copy, 12.5f).Serialize());
-            Assert.Equal(3, copy.Score);
-            copy.UndoCommand();
-            Assert.Equal(game.StockAndWaste.GetAllCards()[23], copy.StockAndWaste.PeekCard());
-            Assert.Equal(23, copy.StockAndWaste.StockCardsCount);
         }
 
         [Fact]

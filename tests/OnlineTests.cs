@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Reflection;
 using ExitGames.Client.Photon;
@@ -13,24 +12,9 @@ using Xunit;
 
 namespace Tests
 {
-    public class OnlineTests : IDisposable
+    public class OnlineTests
     {
         const float Server = 120;
-        readonly int[] delays = { GameServer.StartDelay, GameServer.GameDuration, GameServer.OpponentDelay };
-
-        public OnlineTests()
-        {
-            GameServer.StartDelay = 300;
-            GameServer.OpponentDelay = 300;
-        }
-
-        public void Dispose()
-        {
-            GameServer.StartDelay = delays[0];
-            GameServer.GameDuration = delays[1];
-            GameServer.OpponentDelay = delays[2];
-            GameServer.ServerInteraction = 0;
-        }
 
         static GameMenuView Menu(Harness h) => h.Find<GameState>().GameView.MenuView;
 
@@ -50,9 +34,9 @@ namespace Tests
         [Fact]
         public void DuelFromTableToResults()
         {
-            GameServer.OpponentDelay = 2000;
             using (var h = new Harness())
             {
+                GameServer.OpponentDelay = 2000;
                 h.Billing.GetAccount(DeviceID.GenerateDeviceUID()).Balance = 300;
                 Login(h, "300");
                 h.Call("MainMenuView.CallOnMultiplayerPressed", "1");
@@ -100,9 +84,9 @@ namespace Tests
         [Fact]
         public void OpponentLeavesAndTimeRunsOut()
         {
-            GameServer.GameDuration = 3000;
             using (var h = new Harness())
             {
+                GameServer.GameDuration = 3000;
                 Duel(h);
                 GameServer.BotLeaves(PhotonNetwork.room.Name);
                 h.Until(() => h.State == OnlineEndState.StateName, Server);
@@ -159,9 +143,9 @@ namespace Tests
         [Fact]
         public void DetailedInteractionSendsCommands()
         {
-            GameServer.ServerInteraction = 1;
             using (var h = new Harness())
             {
+                GameServer.ServerInteraction = 1;
                 Duel(h);
                 h.Call("StockWasteView.NextCardPress");
                 h.Until(() => PhotonNetwork.player.CustomProperties["6"] is 0);

@@ -113,14 +113,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ReceiptOfAnUnknownStoreGoesAsWp()
-        {
-            var request = new StoreReceiptProtocol.Request("SomeStore", "{\"json\":\"order\",\"signature\":\"sig\"}");
-            Assert.Equal("wp", request.store);
-            Assert.Equal("order", request.receipt.json);
-        }
-
-        [Fact]
         public void InterstitialIsRequestedInGameAndShownOnRestartAndExit()
         {
             using (var h = Menu())
@@ -149,17 +141,8 @@ namespace Tests
         {
             using (var h = Menu())
             {
-                var delays = (GameServer.OpponentDelay, GameServer.StartDelay);
-                (GameServer.OpponentDelay, GameServer.StartDelay) = (100, 100);
-                try
-                {
-                    h.Call("MainMenuView.CallOnMultiplayerPressed", "0");
-                    h.Until(() => h.State == GameState.StateName, 60);
-                }
-                finally
-                {
-                    (GameServer.OpponentDelay, GameServer.StartDelay) = delays;
-                }
+                h.Call("MainMenuView.CallOnMultiplayerPressed", "0");
+                h.Until(() => h.State == GameState.StateName, 60);
                 h.Until(() => AdController.Instance.IsInterstitialLoaded, 5);
                 h.Call("GameState.GoToPauseMenu");
                 h.Call("PauseMenuView.CallOnEndGame");
@@ -208,6 +191,14 @@ namespace Tests
                 h.Frames(0.1f);
                 Assert.False(AdController.Instance.IsInterstitialShowing);
             }
+        }
+
+        [Fact]
+        public void ReceiptOfAnUnknownStoreGoesAsWp()
+        {
+            var request = new StoreReceiptProtocol.Request("SomeStore", "{\"json\":\"order\",\"signature\":\"sig\"}");
+            Assert.Equal("wp", request.store);
+            Assert.Equal("order", request.receipt.json);
         }
 
         [Fact]

@@ -1,22 +1,19 @@
 using System;
-using UnityEngine;
+using Solitaire.Utilities;
 
 namespace Solitaire
 {
     public static class DeviceID
     {
-        private const string Key = "DeviceUID";
+        private static readonly PlayerPrefsString uid = new PlayerPrefsString("DeviceUID", string.Empty);
 
         public static string GenerateDeviceUID()
         {
-            string uid = PlayerPrefs.GetString(Key, string.Empty);
-            if (string.IsNullOrEmpty(uid))
+            if (string.IsNullOrEmpty(uid.Value))
             {
-                uid = Guid.NewGuid().ToString("N");
-                PlayerPrefs.SetString(Key, uid);
-                PlayerPrefs.Save();
+                uid.Value = Guid.NewGuid().ToString("N");
             }
-            return uid;
+            return uid.Value;
         }
     }
 }

@@ -33,8 +33,6 @@ public class BillingServer
         public int Balance = StartingBalance;
         public int Score;
         public int Offer = -1;
-        public int AccType;
-        public string AccId = string.Empty;
         public List<string> Friends = new List<string>();
     }
 
@@ -121,39 +119,35 @@ public class BillingServer
             var account = this.GetAccount(uid);
             account.Username = NonEmpty(Text(request, "username")) ?? account.Username;
             account.Avatar = NonEmpty(Text(request, "avatar")) ?? account.Avatar;
-            account.AccType = request.GetProperty("acc_type").GetInt32();
-            account.AccId = Text(request, "acc_id") ?? string.Empty;
-            return Info(account, cmd);
+            return Info(account);
         }
         if (address == "billing" && cmd == "unbind")
         {
             var account = this.GetAccount(uid);
             account.Username = "Guest";
             account.Avatar = this.DefaultAvatar(account);
-            account.AccType = 0;
-            account.AccId = string.Empty;
-            return Json(new { status = "OK", cmd });
+            return Json(new { status = "OK" });
         }
         Account known;
         if (!this.accounts.TryGetValue(uid, out known))
-            return Json(new { status = "UNKNOWN_USER", cmd });
+            return Json(new { status = "UNKNOWN_USER" });
         switch (address + ":" + cmd)
         {
             case "billing:get_info":
-                return Info(known, cmd);
+                return Info(known);
             case "billing:show_offer":
                 bool offered = known.Offer >= 0;
                 known.Offer = -1;
-                return Json(new { status = offered ? "OK" : "NO_OFFER", cmd });
+                return Json(new { status = offered ? "OK" : "NO_OFFER" });
             case "friends:invite":
                 known.Friends = known.Friends.Union(request.GetProperty("ids").EnumerateArray().Select(e => e.GetString())).ToList();
-                return Json(new { status = "OK", cmd, id = known.Id });
+                return Json(new { status = "OK" });
             case "lb:around":
             case "lb:monthly":
             case "lb:weekly":
                 return this.Leaderboard(known, cmd, request.GetProperty("count").GetInt32());
             case "store/receipt:":
-                return Json(new { status = "REFUSED", msg = "receipt not verified: nothing was paid", cmd = "receipt", balance = known.Balance, s_balance = 0 });
+                return Json(new { status = "REFUSED" });
             default:
                 return null;
         }
@@ -165,16 +159,12 @@ public class BillingServer
             .Select((a, i) => new { username = a.Username, score = a.Score, avatar = a.Avatar, rank = i + 1, id = a.Id }).ToList();
         var player = ranked.First(p => p.id == own.Id);
         int first = cmd == "around" ? Math.Max(0, Math.Min(player.rank - 1 - count / 2, ranked.Count - count)) : 0;
-        return Json(new { status = "OK", cmd, player, top = ranked.Take(3), scores = ranked.Skip(first).Take(count) });
+        return Json(new { status = "OK", cmd, top = ranked.Take(3), scores = ranked.Skip(first).Take(count) });
     }
 
-    private static string Info(Account account, string cmd)
+    private static string Info(Account account)
     {
-        return Json(new
-        {
-            status = "OK", cmd, id = account.Id, username = account.Username, balance = account.Balance,
-            avatar = account.Avatar, offer = account.Offer, ad_enable = true, disabled_ads = new string[0],
-        });
+        return Json(new { status = "OK", id = account.Id, username = account.Username, balance = account.Balance, avatar = account.Avatar, offer = account.Offer });
     }
 
     private static string Text(JsonElement request, string name)

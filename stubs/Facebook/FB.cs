@@ -31,42 +31,32 @@ namespace Facebook.Unity
         };
 
         private const string TokenKey = "fb.token.user_id";
-        private static bool initialized;
-        private static int lastRequest;
 
         public static bool IsLoggedIn
         {
-            get { return initialized && PlayerPrefs.GetString(TokenKey, string.Empty) != string.Empty; }
+            get { return PlayerPrefs.GetString(TokenKey, string.Empty) != string.Empty; }
         }
 
         public static void Init()
         {
-            initialized = true;
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
-            if (initialized)
-                PlayerPrefs.SetString(TokenKey, Users[0].Id);
-            callback(new Result(initialized ? null : "FB.Init() has not been called", null));
+            PlayerPrefs.SetString(TokenKey, Users[0].Id);
+            callback(new Result(null, null));
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
         {
-            string path = query.Split('?')[0];
-            Dictionary<string, object> result = null;
-            if (IsLoggedIn && path == "/me")
-                result = ToJson(Users[0]);
-            else if (IsLoggedIn && path == "/me/friends")
-                result = new Dictionary<string, object> { { "data", Users.Skip(1).Where(u => u.Plays).Select(ToJson).ToList<object>() } };
-            callback(new Result(result != null ? null : IsLoggedIn ? "Unknown path " + path : "Not logged in", result));
+            var result = !IsLoggedIn ? null : query.StartsWith("/me/friends")
+                ? new Dictionary<string, object> { { "data", Users.Skip(1).Where(u => u.Plays).Select(ToJson).ToList<object>() } } : ToJson(Users[0]);
+            callback(new Result(result != null ? null : "Not logged in", result));
         }
 
         public static void AppRequest(string message, FacebookDelegate<IAppRequestResult> callback)
         {
-            var recipients = Users.Skip(1).Where(u => !u.Plays).Select(u => u.Id).ToList<object>();
-            var result = new Dictionary<string, object> { { "request", (++lastRequest).ToString() }, { "to", recipients } };
-            callback(new Result(IsLoggedIn ? null : "Not logged in", IsLoggedIn ? result : null));
+            callback(new Result(IsLoggedIn ? null : "Not logged in", null));
         }
 
         private static Dictionary<string, object> ToJson((string Id, string Name, bool Plays) user)

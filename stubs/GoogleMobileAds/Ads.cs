@@ -40,7 +40,7 @@ namespace GoogleMobileAds.Api
 
         public void Show()
         {
-            if (loaded && !showing)
+            if (loaded)
             {
                 loaded = false;
                 showing = true;

@@ -8,12 +8,11 @@ public class OneSignal
     public delegate void NotificationReceived(OSNotification notification);
     public delegate void IdsAvailableCallback(string playerId, string pushToken);
 
-    public enum OSInFocusDisplayOption { None, Notification }
+    public enum OSInFocusDisplayOption { Notification }
 
     public static OSInFocusDisplayOption inFocusDisplayType;
 
     private static readonly string playerId = Guid.NewGuid().ToString();
-    private static NotificationOpened opened;
     private static NotificationReceived received;
 
     public static UnityBuilder StartInit(string appId, string googleProjectNumber)
@@ -26,36 +25,27 @@ public class OneSignal
         callback(playerId, null);
     }
 
-    public static void Deliver(Dictionary<string, object> additionalData, bool tapped = false)
+    public static void Deliver(Dictionary<string, object> additionalData)
     {
-        var notification = new OSNotification { payload = new OSNotificationPayload { additionalData = additionalData } };
-        if (tapped && opened != null)
-            opened(new OSNotificationOpenedResult { notification = notification });
-        else if (!tapped && received != null)
-            received(notification);
+        if (received != null)
+            received(new OSNotification { payload = new OSNotificationPayload { additionalData = additionalData } });
     }
 
     public class UnityBuilder
     {
-        private NotificationOpened onOpened;
-        private NotificationReceived onReceived;
-
         public UnityBuilder HandleNotificationOpened(NotificationOpened handler)
         {
-            this.onOpened = handler;
             return this;
         }
 
         public UnityBuilder HandleNotificationReceived(NotificationReceived handler)
         {
-            this.onReceived = handler;
+            received = handler;
             return this;
         }
 
         public void EndInit()
         {
-            opened = this.onOpened;
-            received = this.onReceived;
         }
     }
 }

@@ -19,11 +19,10 @@ public static class GameServer
     public static int StartDelay = 5000;
     public static int GameDuration = 300000;
     public static int OpponentDelay = 3000;
-    public static int StartingCoins = 1000;
     public static byte ServerInteraction;
-    public static readonly Dictionary<string, int> Coins = new Dictionary<string, int>();
     public static readonly List<NetworkingPeerExtension.Friend> Friends = new List<NetworkingPeerExtension.Friend>();
 
+    private static readonly Dictionary<string, int> Coins = new Dictionary<string, int>();
     private static readonly Stopwatch clock = Stopwatch.StartNew();
     private static readonly List<GameRoom> rooms = new List<GameRoom>();
     private static readonly Queue<Action> inbox = new Queue<Action>();
@@ -53,7 +52,7 @@ public static class GameServer
 
     public static void OpenInvitationRoom(string roomName, string inviterName, int bet)
     {
-        Enter(Open(roomName, false, new Hashtable { { "C0", bet } }), Bot("inviter:" + roomName, inviterName, string.Empty), false);
+        Enter(Open(roomName, false, new Hashtable { { "C0", bet } }), Bot("inviter:" + roomName, inviterName, string.Empty));
     }
 
     public static void BotLeaves(string roomName)
@@ -106,40 +105,25 @@ public static class GameServer
         });
         if (room != null)
         {
-            Show(room, false);
+            Show(room);
         }
         return true;
     }
 
-    internal static bool JoinLobby()
-    {
-        if (PhotonNetwork.connectionState != ConnectionState.Connected)
-        {
-            return false;
-        }
-        Post(() => Deliver(b => b.OnJoinedLobby()));
-        return true;
-    }
-
-    internal static bool CreateRoom(string name, RoomOptions options)
+    internal static bool CreateRoom(RoomOptions options)
     {
         if (!Ready())
         {
             return false;
         }
-        name = name ?? "room" + (++roomCount);
-        if (rooms.Any(r => r.View.Name == name))
-        {
-            Post(() => Deliver(b => b.OnPhotonCreateRoomFailed(new object[] { (short)32766, "A game with this name exists already" })));
-            return true;
-        }
+        string name = "room" + (++roomCount);
         var room = Open(name, options.IsVisible, options.CustomRoomProperties);
         if (options.IsVisible)
         {
             room.Pending = Bot("bot:" + name, "Opponent", string.Empty);
             room.PendingAt = Now + OpponentDelay;
         }
-        Enter(room, Human(), true);
+        Enter(room, Human());
         return true;
     }
 
@@ -156,7 +140,7 @@ public static class GameServer
         }
         else
         {
-            Enter(room, Human(), false);
+            Enter(room, Human());
         }
         return true;
     }
@@ -174,7 +158,7 @@ public static class GameServer
         }
         else
         {
-            Enter(room, Human(), false);
+            Enter(room, Human());
         }
         return true;
     }
@@ -193,7 +177,6 @@ public static class GameServer
             Post(() =>
             {
                 PhotonNetwork.Server = ServerConnection.MasterServer;
-                Deliver(b => b.OnLeftRoom());
                 Deliver(b => b.OnConnectedToMaster());
             });
         }
@@ -293,7 +276,7 @@ public static class GameServer
                 room.Pending = null;
                 if (room.Start == 0 && room.Actors.Count < 2)
                 {
-                    Enter(room, bot, false);
+                    Enter(room, bot);
                 }
             }
             if (room.Start != 0 && room.End == 0 && Now >= room.Start)
@@ -339,14 +322,7 @@ public static class GameServer
 
     private static Actor Bot(string id, string name, string avatar)
     {
-        var props = new Hashtable
-        {
-            { Key(PlayerKey.Avatar), avatar },
-            { Key(PlayerKey.Score), (byte)0 },
-            { Key(PlayerKey.Winner), false },
-            { Key(PlayerKey.EndTime), int.MaxValue },
-            { Key(PlayerKey.LastEventNumber), -1 }
-        };
+        var props = new Hashtable { { Key(PlayerKey.Avatar), avatar } };
         return new Actor { View = new PhotonPlayer { NickName = name, UserId = id }, Props = props, Bot = true };
     }
 
@@ -366,12 +342,12 @@ public static class GameServer
         return room;
     }
 
-    private static void Enter(GameRoom room, Actor actor, bool created)
+    private static void Enter(GameRoom room, Actor actor)
     {
         int coins;
         if (!Coins.TryGetValue(actor.View.UserId, out coins))
         {
-            Coins[actor.View.UserId] = coins = StartingCoins;
+            Coins[actor.View.UserId] = coins = 1000;
         }
         actor.Props[Key(PlayerKey.Coins)] = coins;
         room.Actors.Add(actor);
@@ -387,7 +363,7 @@ public static class GameServer
         }
         else
         {
-            Show(room, created);
+            Show(room);
         }
         if (room.Actors.Count == 2 && room.Start == 0)
         {
@@ -396,7 +372,7 @@ public static class GameServer
         }
     }
 
-    private static void Show(GameRoom room, bool created)
+    private static void Show(GameRoom room)
     {
         var props = room.Props.Copy();
         var players = room.Actors.Select(a => Tuple.Create(a.View, a.Props.Copy())).ToList();
@@ -410,10 +386,6 @@ public static class GameServer
             {
                 player.Item1.CustomProperties = player.Item2;
                 room.View.Players.Add(player.Item1);
-            }
-            if (created)
-            {
-                Deliver(b => b.OnCreatedRoom());
             }
             Deliver(b => b.OnJoinedRoom());
         });

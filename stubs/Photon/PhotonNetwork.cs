@@ -46,7 +46,7 @@ public static class PhotonNetwork
 
     public static bool JoinLobby(TypedLobby typedLobby)
     {
-        return GameServer.JoinLobby();
+        return connectionState == ConnectionState.Connected;
     }
 
     public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
@@ -56,7 +56,7 @@ public static class PhotonNetwork
 
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
-        return GameServer.CreateRoom(roomName, roomOptions);
+        return GameServer.CreateRoom(roomOptions);
     }
 
     public static bool JoinRoom(string roomName)

@@ -100,7 +100,7 @@ public class PhotonPlayer
 {
     public string NickName { get; set; }
     public string UserId { get; internal set; }
-    public bool IsInactive { get; internal set; }
+    public bool IsInactive { get; }
     public bool IsLocal { get { return this == PhotonNetwork.player; } }
     public Hashtable CustomProperties { get; internal set; } = new Hashtable();
 }

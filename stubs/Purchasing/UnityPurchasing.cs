@@ -1,12 +1,12 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): a plain store that declines every payment unless a test sets StandardPurchasingModule.TestPays.
 using System;
-using System.Collections.Generic;
+using System.Text.Json;
 
 namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable }
     public enum PurchaseProcessingResult { Complete }
-    public enum PurchaseFailureReason { PaymentDeclined, ProductUnavailable }
+    public enum PurchaseFailureReason { PaymentDeclined }
 
     public interface IStoreListener
     {
@@ -55,22 +55,16 @@ namespace UnityEngine.Purchasing
 
     public class ConfigurationBuilder
     {
-        internal readonly HashSet<string> Products = new HashSet<string>();
-
         public static ConfigurationBuilder Instance(StandardPurchasingModule module) { return new ConfigurationBuilder(); }
 
-        public ConfigurationBuilder AddProduct(string id, ProductType type)
-        {
-            Products.Add(id);
-            return this;
-        }
+        public ConfigurationBuilder AddProduct(string id, ProductType type) { return this; }
     }
 
     public static class UnityPurchasing
     {
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            var store = new Store { listener = listener, products = builder.Products };
+            var store = new Store { listener = listener };
             listener.OnInitialized(store, store);
         }
     }
@@ -78,39 +72,22 @@ namespace UnityEngine.Purchasing
     class Store : IStoreController, IExtensionProvider, IAppleExtensions
     {
         internal IStoreListener listener;
-        internal HashSet<string> products;
 
         public void InitiatePurchase(string productId)
         {
             var product = new Product { definition = new ProductDefinition { id = productId } };
-            if (!products.Contains(productId))
-            {
-                listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
-            }
-            else if (!StandardPurchasingModule.TestPays)
+            if (!StandardPurchasingModule.TestPays)
             {
                 listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
             }
             else
             {
                 string tx = "GPA." + Guid.NewGuid().ToString("N");
-                string order = Json("orderId", tx, "productId", productId, "purchaseToken", Guid.NewGuid().ToString("N"));
-                product.receipt = Json("Store", "GooglePlay", "TransactionID", tx, "Payload", Json("json", order, "signature", ""));
+                string payload = JsonSerializer.Serialize(new { json = JsonSerializer.Serialize(new { orderId = tx, productId }), signature = "" });
+                product.receipt = JsonSerializer.Serialize(new { Store = "GooglePlay", TransactionID = tx, Payload = payload });
                 listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
             }
         }
-
-        static string Json(params string[] pairs)
-        {
-            var parts = new List<string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                parts.Add(Quote(pairs[i]) + ":" + Quote(pairs[i + 1]));
-            }
-            return "{" + string.Join(",", parts) + "}";
-        }
-
-        static string Quote(string s) { return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""; }
 
         public T GetExtension<T>() { return (T)(object)this; }
 

@@ -1,9 +1,9 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): a plain ad service whose ad gets ready and finishes after a second of engine time; Advertisement.FailLoading keeps it from getting ready.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): a plain ad service whose ad gets ready and finishes after a second of engine time.
 using System;
 
 namespace UnityEngine.Advertisements
 {
-    public enum ShowResult { Failed, Skipped, Finished }
+    public enum ShowResult { Finished }
 
     public class ShowOptions
     {
@@ -14,7 +14,6 @@ namespace UnityEngine.Advertisements
     public static class Advertisement
     {
         const float Delay = 1f;
-        public static bool FailLoading;
         static bool ready;
         static float wait = -1;
         static ShowOptions shown;
@@ -32,11 +31,6 @@ namespace UnityEngine.Advertisements
 
         public static void Show(string placementId, ShowOptions options)
         {
-            if (!ready || shown != null)
-            {
-                options.resultCallback?.Invoke(ShowResult.Failed);
-                return;
-            }
             ready = false;
             shown = options;
             Wait();
@@ -61,11 +55,11 @@ namespace UnityEngine.Advertisements
             shown = null;
             if (options != null)
             {
-                options.resultCallback?.Invoke(ShowResult.Finished);
+                options.resultCallback(ShowResult.Finished);
             }
             else
             {
-                ready = !FailLoading;
+                ready = true;
             }
         }
     }

@@ -46,8 +46,6 @@ namespace UnityEngine
             done = true;
         }
 
-        public bool isDone => done;
-
         public string error { get; private set; }
 
         public string text => Encoding.UTF8.GetString(data);
@@ -77,13 +75,12 @@ namespace UnityEngine
 
         public int height { get; private set; }
 
-        internal bool LoadImage(byte[] data)
+        internal void LoadImage(byte[] data)
         {
-            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
-                return false;
+            if (data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
+                return;
             width = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16));
             height = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
-            return true;
         }
     }
 

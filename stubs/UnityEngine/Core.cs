@@ -42,18 +42,10 @@ namespace UnityEngine
 
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        public static void Destroy(Object obj)
-        {
-            if (obj is GameObject go)
-                go.Kill();
-            else if (obj is Component c && !(c is Transform))
-                c.Kill();
-            else if (!(obj is null))
-                obj.destroyed = true;
-        }
+        public static void Destroy(GameObject obj) => obj.Kill();
 
         public static T[] FindObjectsOfType<T>() where T : Object =>
-            EngineHost.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.Prepend<Object>(o)).OfType<T>().ToArray();
+            EngineHost.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -64,13 +56,11 @@ namespace UnityEngine
                 go.keep = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
+        public static T Instantiate<T>(T original) where T : Component => Instantiate(original, null);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        public static T Instantiate<T>(T original, Transform parent) where T : Component
         {
-            var source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source is null)
-                return (T)((Object)original).MemberwiseClone();
+            var source = original.gameObject;
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var copy = source.CloneTree(parent, map);
             copy.name = source.name + "(Clone)";
@@ -91,7 +81,7 @@ namespace UnityEngine
         internal bool keep;
         private bool active = true;
 
-        public GameObject(string name = "New Game Object")
+        public GameObject(string name)
         {
             this.name = name;
             transform = (Transform)Attach(new Transform());
@@ -199,8 +189,7 @@ namespace UnityEngine
         internal virtual void Kill()
         {
             destroyed = true;
-            if (!(this is Transform))
-                go.components.Remove(this);
+            go.components.Remove(this);
         }
     }
 
@@ -214,7 +203,7 @@ namespace UnityEngine
 
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Quaternion rotation { get => new Quaternion { euler = euler }; set => euler = value.euler; }
+        public Quaternion rotation { set => euler = value.euler; }
 
         public Vector3 position
         {
@@ -382,10 +371,7 @@ namespace UnityEngine
 
     public class BoxCollider2D : Behaviour
     {
-        [field: SerializeField]
-        public Vector2 size { get; set; } = new Vector2(1, 1);
-
-        public Bounds bounds => new Bounds(transform.position, size);
+        public Bounds bounds => new Bounds(transform.position, new Vector3(1, 1, 0));
     }
 }
 

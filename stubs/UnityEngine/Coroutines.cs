@@ -5,11 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         internal readonly float seconds;
 
@@ -32,19 +28,18 @@ namespace UnityEngine
         }
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
-        public bool isDone { get; internal set; }
+        internal bool isDone;
     }
 
-    public class Coroutine : YieldInstruction
+    public class Coroutine
     {
         internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         private int frame;
         private float until;
-        private Coroutine waitCoroutine;
         private AsyncOperation waitOperation;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -55,12 +50,9 @@ namespace UnityEngine
 
         internal void Step()
         {
-            if (done || EngineHost.frame < frame || Time.time < until
-                || (waitCoroutine != null && !waitCoroutine.done) || (waitOperation != null && !waitOperation.isDone))
+            if (done || EngineHost.frame < frame || Time.time < until || (waitOperation != null && !waitOperation.isDone))
                 return;
-            waitCoroutine = null;
             waitOperation = null;
-            until = 0;
             while (true)
             {
                 var top = stack.Peek();
@@ -93,11 +85,6 @@ namespace UnityEngine
                     case IEnumerator nested:
                         stack.Push(nested);
                         continue;
-                    case Coroutine c:
-                        if (c.done)
-                            continue;
-                        waitCoroutine = c;
-                        return;
                     case WaitForSeconds w:
                         until = Time.time + w.seconds;
                         return;

@@ -87,7 +87,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
     }
 
@@ -109,7 +108,7 @@ namespace UnityEngine
     {
         public static string version => "1.0";
 
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        public static SystemLanguage systemLanguage { get; } = SystemLanguage.English;
 
         public static void Quit() => EngineHost.QuitRequested = true;
     }

@@ -1,7 +1,5 @@
 // Stand-in for Unity's engine (UnityEngine): vectors, colours, bounds, curves and the maths helpers the game calls.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -52,8 +50,6 @@ namespace UnityEngine
             var d = a - b;
             return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
         }
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
     }
 
     [Serializable]
@@ -132,26 +128,20 @@ namespace UnityEngine
 
     public struct Keyframe
     {
-        public float time, value;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent) : this(time, value)
+        public Keyframe(float time, float value, float inTangent, float outTangent)
         {
         }
     }
 
     public class AnimationCurve
     {
-        private readonly List<Keyframe> keys = new List<Keyframe>();
+        public void AddKey(Keyframe key)
+        {
+        }
 
-        public void AddKey(Keyframe key) => keys.Add(key);
-
-        public void AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+        public void AddKey(float time, float value)
+        {
+        }
     }
 
     public static class Mathf

@@ -14,8 +14,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, Scene> activeSceneChanged;
 
-        public static Scene GetActiveScene() => active;
-
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
 
         public static AsyncOperation LoadSceneAsync(string sceneName)

@@ -1,6 +1,5 @@
 // Stand-in for Unity's serialization (JsonUtility, PlayerPrefs, the field rules Instantiate also follows).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -37,8 +36,7 @@ namespace UnityEngine
         }
 
         internal static Type Element(Type t) =>
-            t.IsArray ? (t.GetArrayRank() == 1 ? t.GetElementType() : typeof(void))
-            : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+            !t.IsArray ? null : t.GetArrayRank() == 1 ? t.GetElementType() : typeof(void);
 
         internal static bool Ok(Type t, bool json) =>
             t.IsPrimitive || t.IsEnum || t == typeof(string) || (!json && typeof(Object).IsAssignableFrom(t))
@@ -50,9 +48,6 @@ namespace UnityEngine
             t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
                 ? RuntimeHelpers.GetUninitializedObject(t) : Activator.CreateInstance(t, true);
 
-        internal static IList NewList(Type t, Type element, int count) =>
-            t.IsArray ? Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(t);
-
         internal static object Clone(object value, Type t, Dictionary<Object, Object> map)
         {
             if (value is null || t.IsPrimitive || t.IsEnum || value is string)
@@ -61,15 +56,10 @@ namespace UnityEngine
                 return map.TryGetValue(o, out var mapped) ? mapped : o;
             if (Element(t) is Type e)
             {
-                var source = (IList)value;
-                var list = NewList(t, e, source.Count);
-                for (int i = 0; i < source.Count; i++)
-                {
-                    if (t.IsArray)
-                        list[i] = Clone(source[i], e, map);
-                    else
-                        list.Add(Clone(source[i], e, map));
-                }
+                var source = (Array)value;
+                var list = Array.CreateInstance(e, source.Length);
+                for (int i = 0; i < source.Length; i++)
+                    list.SetValue(Clone(source.GetValue(i), e, map), i);
                 return list;
             }
             var copy = New(t);
@@ -82,12 +72,12 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        public static string ToJson(object obj, bool prettyPrint = false)
+        public static string ToJson(object obj)
         {
             if (obj is null)
                 return "";
             var stream = new MemoryStream();
-            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
                 Write(writer, obj, obj.GetType());
             return Encoding.UTF8.GetString(stream.ToArray());
         }
@@ -116,7 +106,7 @@ namespace UnityEngine
             {
                 w.WriteStartArray();
                 if (value != null)
-                    foreach (var item in (IList)value)
+                    foreach (var item in (Array)value)
                         Write(w, item, e);
                 w.WriteEndArray();
             }
@@ -151,15 +141,10 @@ namespace UnityEngine
                 case JsonValueKind.Array:
                     if (!(Serial.Element(t) is Type element))
                         return current;
-                    var items = e.EnumerateArray().Select(x => Read(x, element, null)).ToList();
-                    var list = Serial.NewList(t, element, items.Count);
-                    for (int i = 0; i < items.Count; i++)
-                    {
-                        if (t.IsArray)
-                            list[i] = items[i];
-                        else
-                            list.Add(items[i]);
-                    }
+                    var list = Array.CreateInstance(element, e.GetArrayLength());
+                    int i = 0;
+                    foreach (var x in e.EnumerateArray())
+                        list.SetValue(Read(x, element, null), i++);
                     return list;
                 case JsonValueKind.Object:
                     if (t.IsPrimitive || t == typeof(string) || Serial.Element(t) != null)
@@ -213,20 +198,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) => Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture));
 
         public static void SetString(string key, string value) => Set(key, 's', value);
-
-        public static bool HasKey(string key) => Data.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            Data.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Data.Clear();
-            Save();
-        }
 
         public static void Save()
         {

@@ -9,17 +9,8 @@ namespace com.playGenesis.VkUnityPlugin.MiniJSON
     {
         public static object Deserialize(string json)
         {
-            if (json == null)
-                return null;
-            try
-            {
-                using (var document = JsonDocument.Parse(json))
-                    return Convert(document.RootElement);
-            }
-            catch (JsonException)
-            {
-                return null;
-            }
+            using (var document = JsonDocument.Parse(json))
+                return Convert(document.RootElement);
         }
 
         private static object Convert(JsonElement element)

@@ -67,25 +67,22 @@ namespace com.playGenesis.VkUnityPlugin
         private static object Answer(string method, Dictionary<string, string> args)
         {
             string value;
-            int count;
             switch (method)
             {
                 case "users.get":
-                    var ids = (args.TryGetValue("user_ids", out value) ? value : CurrentToken.user_id).Split(',');
+                    var ids = args["user_ids"].Split(',');
                     var users = Users.Where(u => ids.Contains(u.Id.ToString())).Select(ToJson).ToList();
                     return users.Count == ids.Length ? users : null;
                 case "apps.getFriendsList":
                     bool invite = args.TryGetValue("type", out value) && value == "invite";
-                    var friends = Users.Skip(1).Where(u => u.Plays != invite).Select(ToJson).ToList();
-                    if (args.TryGetValue("count", out value) && int.TryParse(value, out count))
-                        friends = friends.Take(count).ToList();
+                    var friends = Users.Skip(1).Where(u => u.Plays != invite).Select(ToJson).Take(int.Parse(args["count"])).ToList();
                     return new Dictionary<string, object> { { "count", friends.Count }, { "items", friends } };
                 case "apps.sendRequest":
                     return args.TryGetValue("user_id", out value) && Users.Skip(1).Any(u => u.Id.ToString() == value) ? (object)++lastId : null;
                 case "wall.post":
-                    return args.ContainsKey("message") ? new Dictionary<string, object> { { "post_id", ++lastId } } : null;
+                    return new Dictionary<string, object> { { "post_id", ++lastId } };
                 case "groups.join":
-                    return args.ContainsKey("group_id") ? (object)1 : null;
+                    return 1;
                 default:
                     return null;
             }
@@ -139,15 +136,13 @@ namespace com.playGenesis.VkUnityPlugin
         public static VKUser Deserialize(object data)
         {
             var fields = (Dictionary<string, object>)data;
-            object value;
-            Func<string, string> text = key => fields.TryGetValue(key, out value) ? value as string : null;
             return new VKUser
             {
                 id = (long)fields["id"],
-                first_name = text("first_name"),
-                last_name = text("last_name"),
-                photo_50 = text("photo_50"),
-                photo_200 = text("photo_200"),
+                first_name = (string)fields["first_name"],
+                last_name = (string)fields["last_name"],
+                photo_50 = (string)fields["photo_50"],
+                photo_200 = (string)fields["photo_200"],
             };
         }
     }

@@ -9,7 +9,6 @@ namespace Solitaire.Network
     {
         private static PhotonController instance;
         private bool rejoin;
-        private bool createOnFail;
 
         public static PhotonController Instance
         {
@@ -52,7 +51,6 @@ namespace Solitaire.Network
         public bool JoinOrCreateRandomRoom()
         {
             SetLocalPlayer();
-            this.createOnFail = true;
             return PhotonNetwork.JoinRandomRoom(BetProperties(), 2);
         }
 
@@ -88,16 +86,11 @@ namespace Solitaire.Network
         {
             InRoom = true;
             this.rejoin = true;
-            this.createOnFail = false;
         }
 
         private void OnRandomJoinFailed(object[] codeAndMsg)
         {
-            if (this.createOnFail)
-            {
-                this.createOnFail = false;
-                CreateRoom(true);
-            }
+            CreateRoom(true);
         }
 
         private void OnConnectionFail(DisconnectCause cause)

@@ -3,79 +3,54 @@ using UnityEngine;
 
 namespace Solitaire.Utilities
 {
-    public class PlayerPrefsBool
+    public class PlayerPrefsValue<T>
     {
-        private readonly string key;
-        private readonly bool defaultValue;
+        private readonly Func<T> load;
+        private readonly Action<T> store;
 
+        protected PlayerPrefsValue(Func<T> load, Action<T> store)
+        {
+            this.load = load;
+            this.store = store;
+        }
+
+        public T Value
+        {
+            get { return this.load(); }
+            set { this.store(value); }
+        }
+    }
+
+    public class PlayerPrefsBool : PlayerPrefsValue<bool>
+    {
         public PlayerPrefsBool(string key, bool defaultValue)
+            : base(() => PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) != 0, v => PlayerPrefs.SetInt(key, v ? 1 : 0))
         {
-            this.key = key;
-            this.defaultValue = defaultValue;
-        }
-
-        public bool Value
-        {
-            get { return PlayerPrefs.GetInt(this.key, this.defaultValue ? 1 : 0) != 0; }
-            set { PlayerPrefs.SetInt(this.key, value ? 1 : 0); }
         }
     }
 
-    public class PlayerPrefsInt
+    public class PlayerPrefsInt : PlayerPrefsValue<int>
     {
-        private readonly string key;
-        private readonly int defaultValue;
-
-        public PlayerPrefsInt(string key, int defaultValue)
+        public PlayerPrefsInt(string key, int defaultValue) : base(() => PlayerPrefs.GetInt(key, defaultValue), v => PlayerPrefs.SetInt(key, v))
         {
-            this.key = key;
-            this.defaultValue = defaultValue;
-        }
-
-        public int Value
-        {
-            get { return PlayerPrefs.GetInt(this.key, this.defaultValue); }
-            set { PlayerPrefs.SetInt(this.key, value); }
         }
     }
 
-    public class PlayerPrefsFloat
+    public class PlayerPrefsFloat : PlayerPrefsValue<float>
     {
-        private readonly string key;
-        private readonly float defaultValue;
-
-        public PlayerPrefsFloat(string key, float defaultValue)
+        public PlayerPrefsFloat(string key, float defaultValue) : base(() => PlayerPrefs.GetFloat(key, defaultValue), v => PlayerPrefs.SetFloat(key, v))
         {
-            this.key = key;
-            this.defaultValue = defaultValue;
-        }
-
-        public float Value
-        {
-            get { return PlayerPrefs.GetFloat(this.key, this.defaultValue); }
-            set { PlayerPrefs.SetFloat(this.key, value); }
         }
     }
 
-    public class PlayerPrefsString
+    public class PlayerPrefsString : PlayerPrefsValue<string>
     {
-        private readonly string key;
-        private readonly string defaultValue;
-
-        public PlayerPrefsString(string key, string defaultValue)
+        public PlayerPrefsString(string key, string defaultValue) : base(() => PlayerPrefs.GetString(key, defaultValue), v => PlayerPrefs.SetString(key, v))
         {
-            this.key = key;
-            this.defaultValue = defaultValue;
-        }
-
-        public string Value
-        {
-            get { return PlayerPrefs.GetString(this.key, this.defaultValue); }
-            set { PlayerPrefs.SetString(this.key, value); }
         }
     }
 
-    public class PlayerPrefsClass<T> where T : class
+    public class PlayerPrefsClass<T> where T : SerializableBase<T>
     {
         private readonly string key;
         private T value;
@@ -83,17 +58,7 @@ namespace Solitaire.Utilities
         public PlayerPrefsClass(string key, T defaultValue)
         {
             this.key = key;
-            try
-            {
-                this.value = JsonUtility.FromJson<T>(PlayerPrefs.GetString(key, string.Empty));
-            }
-            catch (Exception)
-            {
-            }
-            if (this.value == null)
-            {
-                this.value = defaultValue;
-            }
+            this.value = SerializableBase<T>.Deserialize(PlayerPrefs.GetString(key)) ?? defaultValue;
         }
 
         public T Value

@@ -8,6 +8,8 @@ using UnityEngine.UI;
 
 namespace Solitaire.Game.View
 {
+    [RequireComponent(typeof(CanvasGroup))]
+    [RequireComponent(typeof(BoxCollider2D))]
     public class CardView : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         public CardAssets Assets;
@@ -82,12 +84,12 @@ namespace Solitaire.Game.View
 
         public CanvasGroup CanvasGroup
         {
-            get { return this.Own<CanvasGroup>(); }
+            get { return this.GetComponent<CanvasGroup>(); }
         }
 
         public BoxCollider2D BoxCollider
         {
-            get { return this.Own<BoxCollider2D>(); }
+            get { return this.GetComponent<BoxCollider2D>(); }
         }
 
         public float Alpha
@@ -219,12 +221,6 @@ namespace Solitaire.Game.View
         {
             float depth = Camera.main.WorldToScreenPoint(this.transform.position).z;
             return Camera.main.ScreenToWorldPoint(new Vector3(eventData.position.x, eventData.position.y, depth));
-        }
-
-        private T Own<T>() where T : Component
-        {
-            T component = this.GetComponent<T>();
-            return component != null ? component : this.gameObject.AddComponent<T>();
         }
 
         private void UpdateFace()

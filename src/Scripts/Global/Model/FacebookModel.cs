@@ -38,8 +38,7 @@ namespace Solitaire.Global.Model
                     if (result.Error != null)
                     {
                         DebugOut.Log("Facebook friends: {0}", result.Error);
-                        if (onError != null)
-                            onError(result.Error);
+                        onError.SafeInvoke(result.Error);
                         return;
                     }
                     var data = (List<object>)result.ResultDictionary["data"];
@@ -67,8 +66,7 @@ namespace Solitaire.Global.Model
                         DebugOut.Log("Facebook user: {0}", me.Error);
                         return;
                     }
-                    if (this.OnLoggedIn != null)
-                        this.OnLoggedIn(ToUser(me.ResultDictionary));
+                    this.OnLoggedIn.SafeInvoke(ToUser(me.ResultDictionary));
                 });
         }
 

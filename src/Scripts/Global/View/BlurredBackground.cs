@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Solitaire.Global.View
 {
+    [RequireComponent(typeof(CanvasGroup))]
     public class BlurredBackground : MonoBehaviour
     {
         public float FadeDuration = 0.3f;
@@ -26,10 +27,6 @@ namespace Solitaire.Global.View
         private void Fade(float alpha, Action callback)
         {
             CanvasGroup canvasGroup = this.GetComponent<CanvasGroup>();
-            if (canvasGroup == null)
-            {
-                canvasGroup = this.gameObject.AddComponent<CanvasGroup>();
-            }
             canvasGroup.DOKill();
             canvasGroup.DOFade(alpha, this.FadeDuration).OnComplete(() => callback.SafeInvoke());
         }
