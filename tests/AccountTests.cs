@@ -127,6 +127,7 @@ namespace Tests
             var console = Console.Out;
             using (var h = Menu())
             {
+                h.Frames(30); // the menu's own get_info answers first
                 h.Billing.GetAccount(DeviceID.GenerateDeviceUID()).Balance = 5000;
                 Console.SetOut(log);
                 try
