@@ -1,3 +1,4 @@
+using System.Linq;
 using Solitaire.Data;
 using Solitaire.Game.Controller;
 using Solitaire.Game.Model;
@@ -106,10 +107,16 @@ namespace Tests
         {
             using (var first = NewGame())
             {
-                var played = first.Find<GameState>();
+                // Cards in id order: pile 1 is the King of Diamonds face down under the Ace of Hearts.
+                StaticModel.SavedGame.Data = new SerializableGameState(new Game(Enumerable.Range(0, 52).Select(i => Card.FromID((byte)i)).ToArray()), 0);
+                UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.GameScene);
                 first.Frames(3);
+                var played = first.Find<GameState>();
                 for (int i = 0; i < 3; i++)
                     first.Call("StockWasteView.NextCardPress");
+                first.Call("CardView#AceofHearts.OnPointerClick", "0,0");
+                first.Call("CardView#AceofHearts.OnPointerClick", "0,0");
+                Assert.True(played.GameView.TableauPileViews[1].LastCard.FaceUp);
                 string layout = Layout(played);
                 float time = StaticModel.SavedGame.Data.TimeElapsed;
                 using (var h = new Harness(Scenes.MenuScene, first.PrefsFile))
@@ -121,6 +128,10 @@ namespace Tests
                     var game = h.Find<GameState>();
                     Assert.Equal(layout, Layout(game));
                     Assert.True(game.GameView.MenuView.Timer.TotalSeconds >= time && time > 2);
+                    var pile = game.GameView.TableauPileViews[1];
+                    h.Call("GameState.Undo");
+                    Assert.Equal(Card.FromID(26), pile.LastCard.Card);
+                    Assert.False(pile.CardViews[0].FaceUp);
                     var waste = game.Game.StockAndWaste.WasteCardsCount;
                     h.Call("GameState.Undo");
                     Assert.Equal(waste - 1, game.Game.StockAndWaste.WasteCardsCount);

@@ -14,17 +14,17 @@ namespace Solitaire.Game.Controller
 
         public void ProcessCommand(FoundationFromTableauCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{2, (byte)command.Tableau};
+            LastCommand = new byte[]{2, (byte)command.Tableau, (byte)command.Suit, (byte)(command.ChangeShowIndex ? 1 : 0)};
         }
 
         public void ProcessCommand(FoundationFromWasteCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{3};
+            LastCommand = new byte[]{3, (byte)command.Suit};
         }
 
         public void ProcessCommand(MoveCardStackCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{4, (byte)command.FromTableau, (byte)command.ToTableau, (byte)command.FromIndex, (byte)command.ToIndex};
+            LastCommand = new byte[]{4, (byte)command.FromTableau, (byte)command.ToTableau, (byte)command.FromIndex, (byte)command.ToIndex, (byte)(command.ChangeShowIndex ? 1 : 0)};
         }
 
         public void ProcessCommand(NextStockCommand command, CommandStatus status)
@@ -51,15 +51,16 @@ namespace Solitaire.Game.Controller
             switch ((CommandCode)bytes[0])
             {
                 case CommandCode.FOUNDATION_FROM_TABLEAU:
-                    if (bytes.Length < 2) return null;
-                    return new FoundationFromTableauCommand(bytes[1], false);
+                    if (bytes.Length < 4) return null;
+                    return new FoundationFromTableauCommand(bytes[1], false) { Suit = (Suit)bytes[2], ChangeShowIndex = bytes[3] == 1 };
                 case CommandCode.FOUNDATION_FROM_WASTE:
-                    return new FoundationFromWasteCommand(false);
+                    if (bytes.Length < 2) return null;
+                    return new FoundationFromWasteCommand(false) { Suit = (Suit)bytes[1] };
                 case CommandCode.MAGIC:
                     return new MagicCommand();
                 case CommandCode.MOVE_CARD_STACK:
-                    if (bytes.Length < 5) return null;
-                    return new MoveCardStackCommand(bytes[1], bytes[2], bytes[3], bytes[4]);
+                    if (bytes.Length < 6) return null;
+                    return new MoveCardStackCommand(bytes[1], bytes[2], bytes[3], bytes[4]) { ChangeShowIndex = bytes[5] == 1 };
                 case CommandCode.NEXT_STOCK:
                     return new NextStockCommand();
                 case CommandCode.STACK_FROM_FOUNDATION:
