@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Solitaire;
 using Solitaire.Data;
@@ -52,11 +53,16 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("CallOnVKLogin", "Ivan Petrov", "/avatar/vk1001.png")]
-        [InlineData("CallOnFBLogin", "John Smith", "/avatar/fb20001.png")]
-        public void SocialSignInSendsTheUserToBillingAndIsKept(string login, string name, string avatar)
+        [InlineData("ru-RU", "VKLoginButton", "FBLoginButton", "Ivan Petrov", "/avatar/vk1001.png")]
+        [InlineData("en-US", "FBLoginButton", "VKLoginButton", "John Smith", "/avatar/fb20001.png")]
+        public void SocialSignInFromTheSystemLanguagesButtonSendsTheUserToBillingAndIsKept(string language, string button, string hidden, string name, string avatar)
         {
-            var h = Menu(login);
+            var system = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo(language);
+            var h = new Harness();
+            Assert.DoesNotContain(hidden, Show());
+            Tap(button);
+            CultureInfo.CurrentUICulture = system;
             h.Until(() => Show().Contains("NameText: " + name));
             Assert.EndsWith(avatar, StaticModel.Billing.LastResponse.avatar);
             using (h = Restart(h))

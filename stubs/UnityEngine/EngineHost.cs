@@ -108,7 +108,11 @@ namespace UnityEngine
     {
         public static string version => "1.0";
 
-        public static SystemLanguage systemLanguage { get; } = SystemLanguage.English;
+        // As Unity reads it from the system: the machine's UI language (.NET follows LANG), English unless Russian or Belarusian.
+        public static SystemLanguage systemLanguage =>
+            System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? SystemLanguage.Russian
+            : System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "be" ? SystemLanguage.Belarusian
+            : SystemLanguage.English;
 
         public static void Quit() => EngineHost.QuitRequested = true;
     }
