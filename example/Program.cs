@@ -1,6 +1,7 @@
 // The start: does the engine's part (billing stand-in, scenes, frames in real time) and takes typed commands.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,7 @@ using System.Text;
 using System.Threading;
 using com.playGenesis.VkUnityPlugin;
 using Facebook.Unity;
+using Solitaire;
 using Solitaire.Data;
 using Solitaire.Game.View;
 using Solitaire.Global.Controller;
@@ -20,10 +22,12 @@ namespace Example
     {
         const float FrameTime = 1f / 30f;
 
+        public static BillingServer Billing;
+
         public static void Main()
         {
-            var billing = new BillingServer(IPSettings.BillingPort);
-            billing.Start();
+            Billing = new BillingServer(IPSettings.BillingPort);
+            Billing.Start();
             // The world around: the VK and Facebook friends who play are online on the game server.
             foreach (var u in VkApi.Users.Where(u => u.Plays).Skip(1))
                 GameServer.Friends.Add(new NetworkingPeerExtension.Friend { id = (int)u.Id, username = u.FirstName + " " + u.LastName });
@@ -52,7 +56,7 @@ namespace Example
                     break;
                 Thread.Sleep((int)(FrameTime * 1000));
             }
-            billing.Stop();
+            Billing.Stop();
         }
 
         // Runs one typed command; returns the seconds to wait before the next one.
@@ -72,7 +76,8 @@ namespace Example
                     case "call": Console.WriteLine(Call(words[1], words.Skip(2).ToArray())); break;
                     case "click": Console.WriteLine(Click(words[1])); break;
                     case "push": OneSignal.Deliver(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(p => p[0], p => (object)p[1])); break;
-                    default: Console.WriteLine("commands: call Type.Method [args], click NAME, push KEY=VALUE..., wait SECONDS, key NAME, show, quit"); break;
+                    case "billing": SetAccount(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(p => p[0], p => int.Parse(p[1]))); break;
+                    default: Console.WriteLine("commands: call Type.Method [args], click NAME, push KEY=VALUE..., billing balance=N offer=N, wait SECONDS, key NAME, show, quit"); break;
                 }
             }
             catch (Exception e)
@@ -80,6 +85,16 @@ namespace Example
                 Console.WriteLine("error: " + (e.InnerException ?? e).Message);
             }
             return 0;
+        }
+
+        // The billing server's operator sets this device's account; the game sees it at its next init or get_info.
+        static void SetAccount(Dictionary<string, int> values)
+        {
+            var account = Billing.GetAccount(DeviceID.GenerateDeviceUID());
+            if (values.TryGetValue("balance", out int balance))
+                account.Balance = balance;
+            if (values.TryGetValue("offer", out int offer))
+                account.Offer = offer;
         }
 
         // Invokes a public method of the active component of that type, as the scene's button would.

@@ -34,7 +34,7 @@ namespace Tests
             listener.Start();
             IPSettings.BillingPort = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Billing = new BillingServer(IPSettings.BillingPort);
+            Program.Billing = Billing = new BillingServer(IPSettings.BillingPort);
             Billing.Start();
             SceneSetup.RegisterAll();
             UnityEngine.SceneManagement.SceneManager.LoadScene(scene);

@@ -18,9 +18,7 @@ namespace Tests
         static Harness Menu(int balance = BillingServer.StartingBalance, int offer = -1)
         {
             var h = new Harness();
-            var account = h.Billing.GetAccount(DeviceID.GenerateDeviceUID());
-            account.Balance = balance;
-            account.Offer = offer;
+            Run("billing balance=" + balance + " offer=" + offer);
             h.Call("LoginView.CallOnGuestPress");
             h.Until(() => h.State == (offer < 0 ? MainMenuState.StateName : OfferState.StateName)
                 && StaticModel.Billing.LastResponse.balance == balance, 60);
