@@ -109,10 +109,12 @@ namespace UnityEngine
         public static string version => "1.0";
 
         // As Unity reads it from the system: the machine's UI language (.NET follows LANG), English unless Russian or Belarusian.
-        public static SystemLanguage systemLanguage =>
-            System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? SystemLanguage.Russian
-            : System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "be" ? SystemLanguage.Belarusian
-            : SystemLanguage.English;
+        public static SystemLanguage systemLanguage => System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName switch
+        {
+            "ru" => SystemLanguage.Russian,
+            "be" => SystemLanguage.Belarusian,
+            _ => SystemLanguage.English,
+        };
 
         public static void Quit() => EngineHost.QuitRequested = true;
     }
