@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Example;
 using Solitaire;
@@ -87,6 +89,39 @@ namespace Tests
                 h.Call("FriendWaitingView.CallOnExit");
                 Assert.Equal(FriendsState.StateName, h.State);
                 h.Until(() => PhotonNetwork.room == null);
+            }
+        }
+
+        [Fact]
+        public void WaitingRoomIsMadeOnceOnReconnectingAndNotAfterExit()
+        {
+            using (var h = new Harness())
+            {
+                Online(1002, "Maria Ivanova");
+                FriendsScene(h);
+                h.Until(() => Friend("Maria Ivanova") != null, Server);
+                GameServer.Friends.Clear();
+                GameServer.DropConnection();
+                Friend("Maria Ivanova").CallOnInvitePressed();
+                h.Call("FriendWaitingView.CallOnExit");
+                h.Frames(3);
+                Assert.Null(PhotonNetwork.room);
+
+                GameServer.DropConnection();
+                Friend("Maria Ivanova").CallOnInvitePressed();
+                h.Until(() => PhotonNetwork.room != null, Server);
+                var log = new StringWriter();
+                var output = Console.Out;
+                Console.SetOut(log);
+                try
+                {
+                    h.Frames(3);
+                }
+                finally
+                {
+                    Console.SetOut(output);
+                }
+                Assert.DoesNotContain("WAIT FOR MASTER SERVER CONNECTION", log.ToString());
             }
         }
 

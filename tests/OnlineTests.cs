@@ -49,6 +49,10 @@ namespace Tests
                 Assert.Contains("NameText: Opponent", Program.Show());
                 h.Until(() => h.State == GameState.StateName, Server);
                 Assert.Equal(1, StaticModel.Statistics.OnlineGamesStarted);
+                var magnifier = h.Find<PlayerSearchState>().PlayerSearchView.Magnifier.transform;
+                float magnifierX = magnifier.position.x;
+                h.Frames(0.5f);
+                Assert.Equal(magnifierX, magnifier.position.x);
 
                 h.Call("GameState.DoMagic");
                 h.Until(() => Menu(h).Player1View.ScoreText.text == "1" && Menu(h).Player1View.Coins.text == "900");
@@ -91,6 +95,7 @@ namespace Tests
                 GameServer.BotLeaves(PhotonNetwork.room.Name);
                 h.Until(() => h.State == OnlineEndState.StateName, Server);
                 Assert.Equal(1, StaticModel.Statistics.OnlineGamesWon);
+                Assert.Equal(1, StaticModel.Statistics.OnlineGamesFinished);
             }
         }
 
@@ -106,6 +111,25 @@ namespace Tests
                 Send(h, new Hashtable { { "205", 1001 }, { (byte)4, Cards(Rank.Three) } });
                 Send(h, new Hashtable { { (byte)205, 1002 }, { "x", 1 }, { (byte)4, Cards(Rank.Four) } });
                 Assert.Equal("Three of Spades", Spades(h));
+            }
+        }
+
+        [Fact]
+        public void OpponentsCardsMoveOneAtATimeAndAgainAfterReset()
+        {
+            using (var h = new Harness())
+            {
+                Duel(h);
+                Send(h, new Hashtable { { (byte)205, 1000 } });
+                PhotonNetwork.OnEventCall(10, new Hashtable { { (byte)205, 1001 }, { "4", Cards(Rank.Ace, Rank.Two) } }, 0);
+                h.Until(() => Moving(h).Card?.ToString() == "Two of Spades");
+                PhotonNetwork.OnEventCall(10, new Hashtable { { (byte)205, 1002 }, { "4", Cards(Rank.Three) } }, 0);
+                Assert.Equal("Two of Spades", Moving(h).Card.ToString());
+                h.Until(() => Spades(h) == "Three of Spades");
+                PhotonNetwork.OnEventCall(10, new Hashtable { { (byte)205, 1003 }, { "4", Cards(Rank.Four) } }, 0);
+                h.Find<GameState>().GameView.OpponentsFoundationView.Reset();
+                Send(h, new Hashtable { { (byte)205, 1004 }, { "4", Cards(Rank.Five) } });
+                Assert.Equal("Five of Spades", Spades(h));
             }
         }
 
@@ -154,7 +178,7 @@ namespace Tests
             }
         }
 
-        static byte[] Cards(Rank rank) => new[] { new Card(Suit.Spades, rank).GetID() };
+        static byte[] Cards(params Rank[] ranks) => ranks.Select(rank => new Card(Suit.Spades, rank).GetID()).ToArray();
 
         static void Send(Harness h, Hashtable table)
         {
@@ -163,6 +187,9 @@ namespace Tests
         }
 
         static CardView[] Foundation(Harness h) => (CardView[])typeof(OpponentsFoundation).GetField("foundationCards",
+            BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.Find<GameState>().GameView.OpponentsFoundationView);
+
+        static CardView Moving(Harness h) => (CardView)typeof(OpponentsFoundation).GetField("movingCard",
             BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.Find<GameState>().GameView.OpponentsFoundationView);
 
         static string Spades(Harness h) => Foundation(h)[(int)Suit.Spades].gameObject.activeSelf ? Foundation(h)[(int)Suit.Spades].Card.ToString() : null;

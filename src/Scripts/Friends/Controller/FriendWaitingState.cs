@@ -26,6 +26,8 @@ namespace Solitaire.Friends.Controller {
 
         bool active;
 
+        Coroutine createRoomCoroutine;
+
         public override void Init() {
             base.Init();
             
@@ -70,13 +72,14 @@ namespace Solitaire.Friends.Controller {
             FriendWaitingView.Timer.Restart();
             FriendWaitingView.Timer.Play(1f);
             FriendWaitingView.TimerText.text = TimerHelper.GetFormattedTime(FriendWaitingView.Timer);
-            StartCoroutine(CreateRoom());
+            createRoomCoroutine = StartCoroutine(CreateRoom());
             FriendWaitingView.ExitButton.interactable = PhotonController.Instance.InRoom;
         }
 
         public override void OnExit(State newState) {
             base.OnExit(newState);
             active = false;
+            StopCoroutine(createRoomCoroutine);
             PhotonController.Instance.LeaveRoom();
 
             FriendWaitingView.Hide();
@@ -117,7 +120,8 @@ namespace Solitaire.Friends.Controller {
             if(!active) {
                 return;
             }
-            StartCoroutine(CreateRoom());
+            StopCoroutine(createRoomCoroutine);
+            createRoomCoroutine = StartCoroutine(CreateRoom());
         }
 
         private void PhotonComponent_OnPhotonCreateRoomFailedEvent(object[] obj) {
@@ -126,7 +130,7 @@ namespace Solitaire.Friends.Controller {
             }
             DebugOut.Log("COULDN'T CREATE ROOM!");
             FriendWaitingView.ExitButton.interactable = true;
-            StartCoroutine(CreateRoom(ReconnectWaitTime));
+            createRoomCoroutine = StartCoroutine(CreateRoom(ReconnectWaitTime));
         }
 
         private void PhotonComponent_OnPhotonJoinRoomFailedEvent(object[] obj) {
@@ -135,7 +139,7 @@ namespace Solitaire.Friends.Controller {
             }
             DebugOut.Log("COULDN'T JOIN!");
             FriendWaitingView.ExitButton.interactable = true;
-            StartCoroutine(CreateRoom(ReconnectWaitTime));
+            createRoomCoroutine = StartCoroutine(CreateRoom(ReconnectWaitTime));
         }
 
         private void PhotonComponent_OnJoinedRoomEvent() {

@@ -86,6 +86,7 @@ namespace Solitaire.Friends.Controller
 
         void StaticModel_VK_OnGotVKFriends(List<VKUser> friends)
         {
+            StaticModel.VK.OnGotVKFriends -= StaticModel_VK_OnGotVKFriends;
             StaticModel.Billing.OnFriendsSuccess += StaticModel_Billing_OnFriendsSuccess;
             StaticModel.Billing.OnFriendsError += StaticModel_Billing_OnFriendsError;
             StaticModel.Billing.AddFriends(friends.Select(x => x.id.ToString()).ToArray());

@@ -58,12 +58,9 @@ namespace Solitaire.Game.Controller
 
 		void InitStats()
 		{
+			StaticModel.Statistics.OnlineGamesFinished++;
 			if (GameState.OnlineController.RivalPlayer.Score < GameState.OnlineController.LocalPlayer.Score || GameState.OnlineController.RivalPlayer.HasLeft)
 			{
-				if (GameState.OnlineController.LocalPlayer.Winner)
-				{
-					StaticModel.Statistics.OnlineGamesFinished++;
-				}
 				StaticModel.Statistics.OnlineGamesWon++;
 			}
 			OnlineEndView.Init(GameState.OnlineController.LocalPlayer, GameState.OnlineController.RivalPlayer, GameState.GameView.MenuView.Player1View.Avatar.sprite, GameState.GameView.MenuView.Player2View.Avatar.sprite);

@@ -67,7 +67,7 @@ namespace Solitaire.Global.Controller
             if(PhotonNetwork.room != null && PhotonNetwork.room.PlayerCount < 2)
             {
                 this.InvitationView.InitNotification(string.Format(TextManager.GetString("*{0} already left!"), invite.PlayerName), TextManager.GetString("*Return"));
-                PhotonController.Instance.Events.OnPhotonJoinRoomFailedEvent -= OnPhotonJoinRoomFailedEvent;
+                acceptPressed = false;
                 PhotonController.Instance.LeaveRoom();
             }
             else

@@ -80,6 +80,8 @@ namespace Solitaire.Game.View
             }
 
             movingCard.transform.DOKill();
+            tweener = null;
+            animating = false;
             movingCard.gameObject.SetActive(false);
             cards.Clear();
         }
@@ -112,9 +114,9 @@ namespace Solitaire.Game.View
                     fcard.gameObject.SetActive(true);
                 }
                 fcard.Card = card;
-                playNextCard();
                 tweener = null;
                 animating = false;
+                playNextCard();
             });
             tweener.timeScale = timeScale;
         }
@@ -138,9 +140,9 @@ namespace Solitaire.Game.View
             tweener = movingCard.transform.DOMoveY(startY, CardMoveTime).SetEase(Ease.InBack).OnComplete(() =>
             {
                 movingCard.gameObject.SetActive(false);
-                playNextCard();
                 tweener = null;
                 animating = false;
+                playNextCard();
             });
             tweener.timeScale = timeScale;
         }

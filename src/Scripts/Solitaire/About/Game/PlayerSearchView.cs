@@ -56,6 +56,7 @@ namespace Solitaire.Game.View
             seq.Insert(0, Magnifier.transform.DOScale(Vector3.one * MagnifierScale, MagnifierMoveDuration * .5f).SetEase(Ease.InCubic));
             seq.Insert(MagnifierMoveDuration * .5f, Magnifier.transform.DOScale(Vector3.one, MagnifierMoveDuration * .5f).SetEase(Ease.OutCubic));
             seq.SetLoops(-1, LoopType.Yoyo);
+            seq.SetTarget(Magnifier);
         }
 
         public void StopMagnifier()
