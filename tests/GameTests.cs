@@ -70,6 +70,9 @@ namespace Tests
                 Find("AH").OnPointerClick(null);
                 Find("AH").OnPointerClick(null);
                 Assert.Equal("1", Score());
+                Assert.Equal("Card", h.Find<AudioSource>().clip.name);
+                view.MenuView.CallOnHint();
+                Assert.Equal("Button", h.Find<AudioSource>().clip.name);
                 Find("5H").OnPointerClick(null);
                 piles[3].OnPointerUp(null);
                 Assert.Equal(Cards("5H")[0], piles[3].LastCard.Card);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's assets and web access (WWW over real HTTP, Texture2D, Sprite, silent audio).
+// Stand-in for Unity's assets and web access (WWW over real HTTP, Texture2D, Sprite, silent audio, Resources).
 using System;
 using System.Buffers.Binary;
 using System.Net.Http;
@@ -7,7 +7,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private volatile bool done;
@@ -61,6 +61,11 @@ namespace UnityEngine
         }
 
         public override bool keepWaiting => !done;
+
+        public void Dispose()
+        {
+            data = new byte[0];
+        }
     }
 
     public class Texture2D : Object
@@ -89,10 +94,25 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
+    public class AudioClip : Object
+    {
+    }
+
     public class AudioSource : Behaviour
     {
+        public AudioClip clip { get; set; }
+
         public void Play()
         {
+        }
+    }
+
+    public static class Resources
+    {
+        // No asset files ship: an asset loads as a blank placeholder named after its path.
+        public static T Load<T>(string path) where T : Object, new()
+        {
+            return new T { name = System.IO.Path.GetFileName(path) };
         }
     }
 }

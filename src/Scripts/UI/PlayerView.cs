@@ -42,6 +42,11 @@ namespace Solitaire.Global.View
         public virtual void Init(Player player, AvatarLoader avatarLoader)
         {
             Init(player);
+            if (player == null)
+            {
+                loadAvatar = null;
+                return;
+            }
             loadAvatar = player.Avatar;
             avatarLoader.LoadImage(player.Avatar, player.Avatar, SetAvatar, true);
         }

@@ -141,14 +141,26 @@ namespace Solitaire.Global.View
 
         void pauseAnimation()
         {
-            blackScreenCover.DOPause();
-            loaderAnimation.Pause();
+            if (blackScreenCover != null)
+            {
+                blackScreenCover.DOPause();
+            }
+            if (loaderAnimation != null)
+            {
+                loaderAnimation.Pause();
+            }
         }
 
         void continueAnimation()
         {
-            blackScreenCover.DOPlay();
-            loaderAnimation.Play();
+            if (blackScreenCover != null)
+            {
+                blackScreenCover.DOPlay();
+            }
+            if (loaderAnimation != null)
+            {
+                loaderAnimation.Resume();
+            }
         }
 
         void show()

@@ -13,9 +13,11 @@ namespace Solitaire.Utilities
             if (request.error != null)
             {
                 DebugOut.Log("Texture {0}: {1}", url, request.error);
+                request.Dispose();
                 yield break;
             }
             onLoaded(request.texture);
+            request.Dispose();
         }
     }
 }

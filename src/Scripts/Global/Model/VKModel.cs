@@ -64,7 +64,7 @@ namespace Solitaire.Global.Model
                 return;
             }
 
-            string url = string.Format("wall.post?message={0}{1}", message,
+            string url = string.Format("wall.post?message={0}{1}", Uri.EscapeDataString(message),
                 string.IsNullOrEmpty(attachments)? string.Empty : string.Format("&attachments={0}", attachments));
             var request = new VKRequest { url = url, CallBackFunction = CallOnShareSuccess };
 
@@ -85,6 +85,7 @@ namespace Solitaire.Global.Model
 
         public void Login()
         {
+            VkApi.VkApiInstance.LoggedIn -= onLoggedIn;
             VkApi.VkApiInstance.LoggedIn += onLoggedIn;
             VkApi.VkApiInstance.Login();
         }
@@ -213,6 +214,10 @@ namespace Solitaire.Global.Model
             catch
             {
                 UnityEngine.Debug.Log("GetFriends doesn't work");
+                if (OnGetVKFriendsError != null)
+                {
+                    OnGetVKFriendsError(new Error() { error_msg = "GetFriends doesn't work" });
+                }
             }
         }
 
@@ -241,7 +246,7 @@ namespace Solitaire.Global.Model
         public void Invite(string id, string invitationText)
         {
             if (string.IsNullOrEmpty(id)) return;
-            string url = string.Format("apps.sendRequest?user_id={0}&text={1}&type=invite", id, invitationText);
+            string url = string.Format("apps.sendRequest?user_id={0}&text={1}&type=invite", id, Uri.EscapeDataString(invitationText));
             UnityEngine.Debug.Log(url);
             var request = new VKRequest { url = url, CallBackFunction = OnAppSendRequest };
 
@@ -257,6 +262,8 @@ namespace Solitaire.Global.Model
         {
             string match = "user_id=";
             int startIndex = url.IndexOf(match);
+            if (startIndex < 0)
+                return string.Empty;
             int endIndex = url.IndexOf('&', startIndex);
             if (endIndex < 0)
                 endIndex = url.Length;

@@ -24,6 +24,7 @@ namespace Solitaire.Global.Sound
                 Object.DontDestroyOnLoad(host);
                 source = host.AddComponent<AudioSource>();
             }
+            source.clip = Resources.Load<AudioClip>("Sounds/" + sound);
             source.Play();
         }
     }

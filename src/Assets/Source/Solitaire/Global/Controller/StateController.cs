@@ -104,6 +104,7 @@ namespace Solitaire.Global.Controller
 
         private void OnDestroy()
         {
+            UnityEngine.SceneManagement.SceneManager.activeSceneChanged -= activeSceneChanged;
             ClearAllStates();
         }
     }
