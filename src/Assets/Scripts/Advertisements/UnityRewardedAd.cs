@@ -38,7 +38,11 @@ namespace Solitaire.Advertisements {
         }
 
         public void Request() {
-            OnAdLoaded.SafeInvoke(this);
+            if (IsLoaded) {
+                OnAdLoaded.SafeInvoke(this);
+            } else {
+                OnAdFailedToLoad.SafeInvoke(this);
+            }
         }
 
         public bool IsLoaded {

@@ -23,6 +23,7 @@ namespace Solitaire.Advertisements {
         }
 
         public void Retry(MonoBehaviour mono, System.Action retryAction) {
+            Stop(mono);
             retryCoroutine = mono.StartCoroutine(retry(RetryWaitTime, retryAction));
         }
 

@@ -19,7 +19,7 @@ namespace Solitaire.Game.Animation
         {
             Vector3[] result = new Vector3[points];
             float step = Mathf.PI * 2 / (points - 1);
-            float val = 0;
+            float val = startingValue;
             for(int i = 0; i < points; i++)
             {
                 result[i] = Camera.main.ScreenToWorldPoint(new Vector3(center.x - radius * Mathf.Sin(val), center.y + radius * Mathf.Cos(val), 10));

@@ -206,7 +206,7 @@ namespace Solitaire.Game.View
             {
                 if(this.wasteCards.Count > 1)
                     UpdateWasteCard(wasteCards.PeekSecond(), false, animate);
-                UpdateWasteCard(wasteCards.Peek(), animate);
+                UpdateWasteCard(wasteCards.Peek(), true, animate);
             }
         }
 
