@@ -434,9 +434,9 @@ namespace Solitaire.Game.Controller
 
                     if ((string)i.Key == Solitaire.Network.Property.Key.Player.Score.ToString("D"))
                     {
-                        if (!player.IsLocal && OnRivalScoreChanged != null)
+                        if (!player.IsLocal)
                         {
-                            OnRivalScoreChanged((byte)i.Value);
+                            DelegateExtension.SafeInvoke(OnRivalScoreChanged, (byte)i.Value);
                             RivalPlayer.Score = (byte)i.Value;
                         }
                         else if (player.IsLocal)
