@@ -89,18 +89,7 @@ namespace Tests
                 h.Call("FriendWaitingView.CallOnExit");
                 Assert.Equal(FriendsState.StateName, h.State);
                 h.Until(() => PhotonNetwork.room == null);
-            }
-        }
 
-        [Fact]
-        public void WaitingRoomIsMadeOnceOnReconnectingAndNotAfterExit()
-        {
-            using (var h = new Harness())
-            {
-                Online(1002, "Maria Ivanova");
-                FriendsScene(h);
-                h.Until(() => Friend("Maria Ivanova") != null, Server);
-                GameServer.Friends.Clear();
                 GameServer.DropConnection();
                 Friend("Maria Ivanova").CallOnInvitePressed();
                 h.Call("FriendWaitingView.CallOnExit");
