@@ -110,17 +110,17 @@ namespace DG.Tweening
     {
         private readonly Func<Vector3> getter;
         private readonly Action<Vector3> setter;
-        private readonly Func<Vector3, float, Vector3> value;
+        private readonly Func<Vector3, float, Vector3> interpolate;
         private Vector3 start;
         private bool started;
 
-        internal Tweener(Component target, float duration, Func<Vector3> getter, Action<Vector3> setter, Func<Vector3, float, Vector3> value)
+        internal Tweener(Component target, float duration, Func<Vector3> getter, Action<Vector3> setter, Func<Vector3, float, Vector3> interpolate)
         {
             this.target = target;
             this.duration = duration;
             this.getter = getter;
             this.setter = setter;
-            this.value = value;
+            this.interpolate = interpolate;
         }
 
         public Tweener ChangeStartValue(object newStartValue)
@@ -142,7 +142,7 @@ namespace DG.Tweening
                 this.start = this.getter();
                 this.started = true;
             }
-            this.setter(this.value(this.start, progress));
+            this.setter(this.interpolate(this.start, progress));
         }
     }
 

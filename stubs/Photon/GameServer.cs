@@ -28,7 +28,7 @@ public static class GameServer
     private static readonly Queue<Action> inbox = new Queue<Action>();
     private static readonly CommandSerializer serializer = new CommandSerializer();
     private static PhotonHandler handler;
-    private static int link;
+    private static int connectionGeneration;
     private static int roomCount;
 
     internal static int Now
@@ -43,7 +43,7 @@ public static class GameServer
         inbox.Clear();
         Friends.Clear();
         Coins.Clear();
-        link++;
+        connectionGeneration++;
         PhotonNetwork.connectionState = ConnectionState.Disconnected;
         PhotonNetwork.room = null;
         PhotonNetwork.player = new PhotonPlayer();
@@ -70,7 +70,7 @@ public static class GameServer
         {
             return;
         }
-        link++;
+        connectionGeneration++;
         PhotonNetwork.connectionState = ConnectionState.Disconnected;
         Post(() =>
         {
@@ -208,7 +208,7 @@ public static class GameServer
         }
         if (data["4"] is byte[])
         {
-            Cards(room, actor, (byte[])data["4"]);
+            FoundationCards(room, actor, (byte[])data["4"]);
         }
         if (data["1"] is byte[][] && actor.Game != null)
         {
@@ -424,8 +424,8 @@ public static class GameServer
         foreach (var actor in room.Actors.Where(a => a.Bot || detailed))
         {
             actor.Game = new Game(new CardDistributionGenerator((int)room.Props[Key(RoomKey.GameSeed)]), (bool)room.Props[Key(RoomKey.AllowStackFromFoundation)]);
-            actor.Game.Foundation.OnCardAdded += card => Cards(room, actor, new[] { card.GetID() });
-            actor.Game.Foundation.OnCardReturned += card => Cards(room, actor, new[] { (byte)(52 + card.GetID()) });
+            actor.Game.Foundation.OnCardAdded += card => FoundationCards(room, actor, new[] { card.GetID() });
+            actor.Game.Foundation.OnCardReturned += card => FoundationCards(room, actor, new[] { (byte)(52 + card.GetID()) });
             actor.Game.Start();
             if (actor.Bot)
             {
@@ -453,7 +453,7 @@ public static class GameServer
         }
     }
 
-    private static void Cards(GameRoom room, Actor actor, byte[] cards)
+    private static void FoundationCards(GameRoom room, Actor actor, byte[] cards)
     {
         if (room.Closed || actor.Ended)
         {
@@ -591,10 +591,10 @@ public static class GameServer
             Object.DontDestroyOnLoad(host);
             handler = host.AddComponent<PhotonHandler>();
         }
-        int sent = link;
+        int sent = connectionGeneration;
         inbox.Enqueue(() =>
         {
-            if (sent == link)
+            if (sent == connectionGeneration)
             {
                 action();
             }

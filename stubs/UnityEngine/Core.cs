@@ -67,7 +67,7 @@ namespace UnityEngine
             foreach (var pair in map)
                 if (pair.Key is Component && !(pair.Key is Transform))
                     foreach (var f in Serial.Fields(pair.Key.GetType()))
-                        if (Serial.Ok(f.FieldType, false))
+                        if (Serial.IsSerializable(f.FieldType, false))
                             f.SetValue(pair.Value, Serial.Clone(f.GetValue(pair.Key), f.FieldType, map));
             if (copy.activeInHierarchy)
                 copy.Propagate(true);

@@ -38,9 +38,9 @@ namespace UnityEngine
         internal static Type Element(Type t) =>
             !t.IsArray ? null : t.GetArrayRank() == 1 ? t.GetElementType() : typeof(void);
 
-        internal static bool Ok(Type t, bool json) =>
+        internal static bool IsSerializable(Type t, bool json) =>
             t.IsPrimitive || t.IsEnum || t == typeof(string) || (!json && typeof(Object).IsAssignableFrom(t))
-            || (Element(t) is Type e ? Ok(e, json) && Element(e) == null
+            || (Element(t) is Type e ? IsSerializable(e, json) && Element(e) == null
                 : (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsInterface && !t.IsAbstract
                     && !typeof(Delegate).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System"));
 
@@ -64,7 +64,7 @@ namespace UnityEngine
             }
             var copy = New(t);
             foreach (var f in Fields(t))
-                if (Ok(f.FieldType, false))
+                if (IsSerializable(f.FieldType, false))
                     f.SetValue(copy, Clone(f.GetValue(value), f.FieldType, map));
             return copy;
         }
@@ -116,7 +116,7 @@ namespace UnityEngine
                 w.WriteStartObject();
                 if (value != null)
                     foreach (var field in Serial.Fields(t))
-                        if (Serial.Ok(field.FieldType, true))
+                        if (Serial.IsSerializable(field.FieldType, true))
                         {
                             w.WritePropertyName(field.Name);
                             Write(w, field.GetValue(value), field.FieldType);
@@ -151,7 +151,7 @@ namespace UnityEngine
                         return current;
                     var obj = current ?? Serial.New(t);
                     foreach (var field in Serial.Fields(t))
-                        if (Serial.Ok(field.FieldType, true) && e.TryGetProperty(field.Name, out var property))
+                        if (Serial.IsSerializable(field.FieldType, true) && e.TryGetProperty(field.Name, out var property))
                             field.SetValue(obj, Read(property, field.FieldType, field.GetValue(obj)));
                     (obj as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                     return obj;

@@ -13,7 +13,7 @@ namespace Solitaire.Game.Model
 		{
 			foundation = new byte[4];
 			for (int i = 0; i < foundation.Length; i++) {
-				foundation [i] = (byte)0;
+				foundation [i] = 0;
 			}
 		}
 
@@ -60,8 +60,8 @@ namespace Solitaire.Game.Model
 
 		public Card GetCard (Suit suit)
 		{
-			var c = GetCardRank (suit);
-			return c == 0
+			var rank = GetCardRank (suit);
+			return rank == 0
 				? null
 				: new Card (suit, GetCardRank (suit));
 		}
@@ -91,7 +91,7 @@ namespace Solitaire.Game.Model
 
 		public bool IsSuitComplete (byte suit)
 		{
-			return foundation [suit] >= 13;
+			return foundation [suit] >= (byte)Rank.King;
 		}
 
 		public bool IsSuitComplete (Suit suit)

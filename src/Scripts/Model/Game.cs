@@ -21,11 +21,11 @@ namespace Solitaire.Game.Model
 			for (int i = 0; i < stockCards; i++) {
 				stock [i] = layout [i];
 			}
-			int x = stockCards;
+			int layoutIndex = stockCards;
 			for (int i = 0; i < piles.Length; i++) {
 				piles [i] = new Card[i + 1];
 				for (int j = 0; j < i + 1; j++) {
-					piles [i] [j] = layout [x++];
+					piles [i] [j] = layout [layoutIndex++];
 				}
 			}
 			Init (stock, piles, allowStackFromFoundation);

@@ -63,7 +63,7 @@ namespace Solitaire.Game.Model
 			//Foundation
 			for (int f = 0; f < 4; f++)
 			{
-				Foundation[f] = (byte)g.Foundation.GetCardRank((Suit)((byte)f));
+				Foundation[f] = (byte)g.Foundation.GetCardRank((Suit)f);
 			}
 
 
@@ -75,29 +75,29 @@ namespace Solitaire.Game.Model
 		}
 
 		[Serializable]
-		private struct BA
+		private struct ByteArray
 		{
 			public byte[] Arr;
 		}
 
 		[SerializeField]
-		private BA[] tableauPiles;
+		private ByteArray[] tableauPiles;
 		[SerializeField]
-		private BA[] commands;
+		private ByteArray[] commands;
 
 		public void OnBeforeSerialize()
 		{
-			tableauPiles = new BA[TableauPiles.Length];
+			tableauPiles = new ByteArray[TableauPiles.Length];
 			for (int i = 0; i < tableauPiles.Length; i++)
 			{
-				tableauPiles[i] = new BA { Arr = TableauPiles[i] };
+				tableauPiles[i] = new ByteArray { Arr = TableauPiles[i] };
 			}
 			CommandSerializer s = new CommandSerializer();
-			commands = new BA[Commands.Length];
+			commands = new ByteArray[Commands.Length];
 			for (int i = 0; i < Commands.Length; i++)
 			{
 				Commands[i].DoubleDispatch(s, CommandStatus.Executed);
-				commands[i] = new BA { Arr = s.LastCommand };
+				commands[i] = new ByteArray { Arr = s.LastCommand };
 			}
 
 		}
@@ -106,11 +106,11 @@ namespace Solitaire.Game.Model
 		{
 			if (tableauPiles == null)
 			{
-				tableauPiles = new BA[0];
+				tableauPiles = new ByteArray[0];
 			}
 			if (commands == null)
 			{
-				commands = new BA[0];
+				commands = new ByteArray[0];
 			}
 			if (Stock == null)
 			{

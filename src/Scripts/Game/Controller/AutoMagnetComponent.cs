@@ -31,10 +31,10 @@ namespace Solitaire.Game.Controller
             }
         }
 
-        public void Init(GameState Game)
+        public void Init(GameState gameState)
         {
             LastMagnetTimeMult = 1f;
-            this.GameState = Game;
+            this.GameState = gameState;
         }
 
         private Coroutine autoMagnetRoutine;

@@ -66,15 +66,15 @@ namespace Solitaire.Game.Model
 			}
 			if (command == null) //need to check if there is a point to go through all the stock, or we are in a loop!
 			{
-				byte max_wast_rank = 0;
+				byte maxFoundationRank = 0;
 				for (int i = 0; i < 4; i++)
 				{
-					if ((byte)game.Foundation.GetCardRank((Suit)(byte)i) > max_wast_rank)
+					if ((byte)game.Foundation.GetCardRank((Suit)i) > maxFoundationRank)
 					{
-						max_wast_rank = (byte)game.Foundation.GetCardRank((Suit)(byte)i);
+						maxFoundationRank = (byte)game.Foundation.GetCardRank((Suit)i);
 					}
 				}
-				ignoreFoundationTurns += max_wast_rank + 5;
+				ignoreFoundationTurns += maxFoundationRank + 5;
 
 				FindAndExecuteCommand();
 			}
@@ -132,7 +132,7 @@ namespace Solitaire.Game.Model
 
 			if (game.StockAndWaste.CardsCount > 0)
 			{
-				Card wastCard = null;
+				Card wasteCard = null;
 				for (int i = 0; i < game.StockAndWaste.CardsCount + 1; i++)
 				{
 					game.ExecuteCommand(new NextStockCommand());
@@ -149,7 +149,7 @@ namespace Solitaire.Game.Model
 						{
 							if (bestCommand == null || random.Next(100) > 50)
 							{
-								wastCard = game.StockAndWaste.PeekCard();
+								wasteCard = game.StockAndWaste.PeekCard();
 								bestCommand = new StackFromWasteCommand(j);
 							}
 						}
@@ -159,26 +159,26 @@ namespace Solitaire.Game.Model
 							for (int k = 0; k < 4; k++)
 							{
 
-								if (game.Foundation.GetCard((Suit)(byte)k) != null && game.TableauPiles[j].CanStackCards(game.Foundation.GetCard((Suit)(byte)k)))
+								if (game.Foundation.GetCard((Suit)k) != null && game.TableauPiles[j].CanStackCards(game.Foundation.GetCard((Suit)k)))
 								{
 									if (bestCommand == null || random.Next(100) > 20)
 									{
-										wastCard = game.StockAndWaste.PeekCard();
-										bestCommand = new StackFromFoundationCommand((Suit)(byte)k, j);
+										wasteCard = game.StockAndWaste.PeekCard();
+										bestCommand = new StackFromFoundationCommand((Suit)k, j);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (bestCommand != null && wastCard != null)
+				if (bestCommand != null && wasteCard != null)
 				{
-					while (game.StockAndWaste.PeekCard() != wastCard)
+					while (game.StockAndWaste.PeekCard() != wasteCard)
 					{
 						game.ExecuteCommand(new NextStockCommand());
 					}
 
-					DebugOut.Log("Waste card: {0}", wastCard);
+					DebugOut.Log("Waste card: {0}", wasteCard);
 				}
 			}
 

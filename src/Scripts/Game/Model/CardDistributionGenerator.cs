@@ -81,9 +81,9 @@ namespace Solitaire.Game.Model
 				StaticUtilities.Swap(ref s1, ref s2);
 			}
 
-			int k2s = piles.Length * (1 + piles.Length) / 2;
-			int x = 52 - k2s;
-			int y = 0;
+			int tableauCardCount = piles.Length * (1 + piles.Length) / 2;
+			int stockCardCount = 52 - tableauCardCount;
+			int tableauCardsDealt = 0;
 
 			for (int i = 0; i < 52; i++)
 			{
@@ -97,13 +97,13 @@ namespace Solitaire.Game.Model
 				Card card = cards[set].Last();
 				cards[set].RemoveAt(cards[set].Count - 1);
 
-				if (y < k2s && (stock.Count >= x || column <= piles.Length))
+				if (tableauCardsDealt < tableauCardCount && (stock.Count >= stockCardCount || column <= piles.Length))
 				{
 					if (column >= piles.Length)
 					{
 						column -= piles.Length;
 					}
-					y++;
+					tableauCardsDealt++;
 					while (piles[column].Count >= column + 1)
 					{
 						column = (column + 1) % piles.Length;

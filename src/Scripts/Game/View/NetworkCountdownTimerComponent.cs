@@ -14,7 +14,7 @@ namespace Solitaire.Game.View
         private int endTime;
         private int lastTime;
         private float fStep;
-        private int deltaTime;
+        private int serverTimeOffset;
         private Stopwatch startupStopwatch;
         private bool isRunning;
 
@@ -49,7 +49,7 @@ namespace Solitaire.Game.View
 
         public bool IsRunning { get { return isRunning; } }
 
-        private int ServerTime { get { if (startupStopwatch == null) { startupStopwatch = new Stopwatch(); } return (int)startupStopwatch.ElapsedMilliseconds + deltaTime; } }
+        private int ServerTime { get { if (startupStopwatch == null) { startupStopwatch = new Stopwatch(); } return (int)startupStopwatch.ElapsedMilliseconds + serverTimeOffset; } }
 
         public void Play(float step = 1f)
         {
@@ -77,11 +77,11 @@ namespace Solitaire.Game.View
             lastTime = PhotonNetwork.ServerTimestamp;
             if (PhotonNetwork.ServerTimestamp > int.MinValue + (int)startupStopwatch.ElapsedMilliseconds)
             {
-                deltaTime = PhotonNetwork.ServerTimestamp - (int)startupStopwatch.ElapsedMilliseconds;
+                serverTimeOffset = PhotonNetwork.ServerTimestamp - (int)startupStopwatch.ElapsedMilliseconds;
             }
             else
             {
-                deltaTime = PhotonNetwork.ServerTimestamp;
+                serverTimeOffset = PhotonNetwork.ServerTimestamp;
             }
             duration = this.endTime - PhotonNetwork.ServerTimestamp;
             

@@ -32,7 +32,7 @@ namespace Solitaire.Game.View
             pos = Magnifier.transform.position;
         }
 
-        private float MyEase(float time, float duration, float overshootOrAmplitude, float period)
+        private float LinearEase(float time, float duration, float overshootOrAmplitude, float period)
         {
             return (time / duration);
         }

@@ -120,13 +120,13 @@ namespace Solitaire.Global.Model
             VkApi.VkApiInstance.Call(request);
         }
 
-        private void HandleVkJoinGroup(VKRequest arg1)
+        private void HandleVkJoinGroup(VKRequest r)
         {
-            if (arg1.error != null)
+            if (r.error != null)
             {
                 if (OnJoinVKGroupError != null)
                 {
-                    OnJoinVKGroupError(arg1.error);
+                    OnJoinVKGroupError(r.error);
                 }
                 return;
             }
@@ -187,8 +187,8 @@ namespace Solitaire.Global.Model
                 return;
             }
 
-            var responce = Json.Deserialize(r.response) as Dictionary<string, object>;
-            var res = (List<object>)responce["response"];
+            var response = Json.Deserialize(r.response) as Dictionary<string, object>;
+            var res = (List<object>)response["response"];
             VKUser user = VKUser.Deserialize(res[0]);
             IsLoggedIn = true;
             if (OnGotVKUserInfo != null)

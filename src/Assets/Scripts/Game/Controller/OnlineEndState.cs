@@ -53,7 +53,7 @@ namespace Solitaire.Game.Controller
 		public override void Init()
 		{
 			base.Init();
-			OnlineEndView.OnExitPressed += PlayerSearchView_OnExitPressed;
+			OnlineEndView.OnExitPressed += OnlineEndView_OnExitPressed;
 		}
 
 		void InitStats()
@@ -66,7 +66,7 @@ namespace Solitaire.Game.Controller
 			OnlineEndView.Init(GameState.OnlineController.LocalPlayer, GameState.OnlineController.RivalPlayer, GameState.GameView.MenuView.Player1View.Avatar.sprite, GameState.GameView.MenuView.Player2View.Avatar.sprite);
 		}
 
-		void PlayerSearchView_OnExitPressed()
+		void OnlineEndView_OnExitPressed()
 		{
 			if (PhotonController.Instance.InRoom)
 			{
@@ -78,7 +78,7 @@ namespace Solitaire.Game.Controller
 
 		public override void OnBackPressed()
 		{
-			PlayerSearchView_OnExitPressed();
+			OnlineEndView_OnExitPressed();
 		}
 	}
 }

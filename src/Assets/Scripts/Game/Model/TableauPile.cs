@@ -48,10 +48,10 @@ namespace Solitaire.Game.Model
         #endregion
 
         #region Ctors
-        public TableauPile(IEnumerable<Card> cards, int showCards = 0)
+        public TableauPile(IEnumerable<Card> cards, int showCardsIndex = 0)
         {
             this.cards = new List<Card>(cards);
-            this.ShowCardsIndex = showCards;
+            this.ShowCardsIndex = showCardsIndex;
         } //TableauPile
         #endregion
 

@@ -37,7 +37,7 @@ namespace Solitaire.MainMenu.Controller
             OfferView.OnContinuePressed += OfferView_OnContinuePressed;
             OfferView.OnCountdownEnd += OfferView_OnCountdownEnd;
 
-			StaticModel.Billing.OnLoggedBilling += StaticModel_Billing_OnInfoUpdate;
+			StaticModel.Billing.OnLoggedBilling += StaticModel_Billing_OnLoggedBilling;
 			SceneManager.activeSceneChanged += ActiveSceneChanged;
         }
 
@@ -51,7 +51,7 @@ namespace Solitaire.MainMenu.Controller
 
 		void OnDestroy()
 		{
-			StaticModel.Billing.OnLoggedBilling -= StaticModel_Billing_OnInfoUpdate;
+			StaticModel.Billing.OnLoggedBilling -= StaticModel_Billing_OnLoggedBilling;
 		}
 
 		void ActiveSceneChanged(Scene arg0, Scene arg1)
@@ -60,7 +60,7 @@ namespace Solitaire.MainMenu.Controller
 			OnDestroy();
 		}
 
-		void StaticModel_Billing_OnInfoUpdate(Global.Model.Protocol.AuthenticationProtocol.Response user)
+		void StaticModel_Billing_OnLoggedBilling(Global.Model.Protocol.AuthenticationProtocol.Response user)
 		{
 			DebugOut.Log("BILLING OFFER UPDATE");
 			if (user.offer >= 0)

@@ -28,7 +28,7 @@ namespace Solitaire.Game.Model.Commands
 			}
 
 			Card c = null;
-			bool stop = true;
+			bool searching = true;
 			StockAndWaste = false;
 			Card needed = g.Foundation.GetNextMinCard ();
 
@@ -36,27 +36,27 @@ namespace Solitaire.Game.Model.Commands
 				return false;
 			}
 
-			for (int i = 0; i < g.TableauPiles.Length && stop; i++) {
-				for (int j = 0; j < g.TableauPiles [i].CardsCount && stop; j++) {
+			for (int i = 0; i < g.TableauPiles.Length && searching; i++) {
+				for (int j = 0; j < g.TableauPiles [i].CardsCount && searching; j++) {
 					Card ca = g.TableauPiles [i] [j];
 					if (ca == needed) {
 						c = g.TableauPiles [i].TakeMagicCard (j);
 						Tableau = i;
 						Index = j;
-						stop = false;
+						searching = false;
 					}
 				}
 			}
 
 			if (c == null) {
 				var l = g.StockAndWaste.GetAllCards ();
-				for (int i = 0; i < l.Count && stop; i++) {
+				for (int i = 0; i < l.Count && searching; i++) {
 					if (l [i] == needed) {
 						c = g.StockAndWaste.GetMagicCard (i);
 						Tableau = null;
 						StockAndWaste = true;
 						Index = i;
-						stop = false;
+						searching = false;
 					}
 				}
 			}

@@ -402,77 +402,77 @@ namespace Solitaire.Game.Controller
 		}
 		private void OnPhotonPlayerPropertiesChangedEvent(PhotonPlayer player, ExitGames.Client.Photon.Hashtable properties)
         {
-            foreach (System.Collections.DictionaryEntry i in properties)
+            foreach (System.Collections.DictionaryEntry entry in properties)
             {
-                if (i.Key.GetType()==typeof(String) && i.Value != null)
+                if (entry.Key.GetType()==typeof(String) && entry.Value != null)
                 {
                     // Parse avatar.
-                    if ((string)i.Key == Solitaire.Network.Property.Key.Player.Avatar.ToString("D") && player.IsLocal)
+                    if ((string)entry.Key == Solitaire.Network.Property.Key.Player.Avatar.ToString("D") && player.IsLocal)
                     {
-                        DebugOut.Log("Avatar {0}", (string)i.Value);
+                        DebugOut.Log("Avatar {0}", (string)entry.Value);
                     }
 
                     // Parse money.
-                    if ((string)i.Key == Solitaire.Network.Property.Key.Player.Coins.ToString("D"))
+                    if ((string)entry.Key == Solitaire.Network.Property.Key.Player.Coins.ToString("D"))
                     {
                         if (player.IsLocal)
                         {
-                            EnoughToBuyMagic = (int)i.Value >= 100;
+                            EnoughToBuyMagic = (int)entry.Value >= 100;
                             if (controller.GameView.MenuView.Player1View.Coins != null)
                             {
-                                controller.GameView.MenuView.Player1View.Coins.text = ((int)i.Value).ToString();
+                                controller.GameView.MenuView.Player1View.Coins.text = ((int)entry.Value).ToString();
                             }
                         }
                         else
                         {
                             if (controller.GameView.MenuView.Player2View.Coins != null)
                             {
-                                controller.GameView.MenuView.Player2View.Coins.text = ((int)i.Value).ToString();
+                                controller.GameView.MenuView.Player2View.Coins.text = ((int)entry.Value).ToString();
                             }
                         }
                     }
 
-                    if ((string)i.Key == Solitaire.Network.Property.Key.Player.Score.ToString("D"))
+                    if ((string)entry.Key == Solitaire.Network.Property.Key.Player.Score.ToString("D"))
                     {
                         if (!player.IsLocal)
                         {
-                            DelegateExtension.SafeInvoke(OnRivalScoreChanged, (byte)i.Value);
-                            RivalPlayer.Score = (byte)i.Value;
+                            DelegateExtension.SafeInvoke(OnRivalScoreChanged, (byte)entry.Value);
+                            RivalPlayer.Score = (byte)entry.Value;
                         }
                         else if (player.IsLocal)
                         {
-                            LocalPlayer.Score = (byte)i.Value;
+                            LocalPlayer.Score = (byte)entry.Value;
                             DelegateExtension.SafeInvoke(OnLocalScoreChanged, LocalPlayer.Score);
                         }
                     }
-                    else if ((string)i.Key == Solitaire.Network.Property.Key.Player.EndTime.ToString("D"))
+                    else if ((string)entry.Key == Solitaire.Network.Property.Key.Player.EndTime.ToString("D"))
                     {
-                        if ((int)i.Value == int.MaxValue)
+                        if ((int)entry.Value == int.MaxValue)
                         {
                             continue;
                         }
                         if (!player.IsLocal)
                         {
-                            DebugOut.Log("RIVAL END TIME: {0}", (int)i.Value);
-                            RivalPlayer.FinishTime = (int)i.Value;
+                            DebugOut.Log("RIVAL END TIME: {0}", (int)entry.Value);
+                            RivalPlayer.FinishTime = (int)entry.Value;
                             controller.GameView.MenuView.Player2View.ShowCheckmark();
                         }
                         else
                         {
-                            DebugOut.Log("LOCAL END TIME: {0}", (int)i.Value);
-                            LocalPlayer.FinishTime = (int)i.Value;
+                            DebugOut.Log("LOCAL END TIME: {0}", (int)entry.Value);
+                            LocalPlayer.FinishTime = (int)entry.Value;
                             controller.GameView.MenuView.Player1View.ShowCheckmark();
                         }
                     }
-                    else if ((string)i.Key == Solitaire.Network.Property.Key.Player.Winner.ToString("D"))
+                    else if ((string)entry.Key == Solitaire.Network.Property.Key.Player.Winner.ToString("D"))
                     {
                         if (!player.IsLocal)
                         {
-                            RivalPlayer.Winner = (bool)i.Value;
+                            RivalPlayer.Winner = (bool)entry.Value;
                         }
                         else
                         {
-                            LocalPlayer.Winner = (bool)i.Value;
+                            LocalPlayer.Winner = (bool)entry.Value;
                         }
                     }
                 }

@@ -48,10 +48,10 @@ namespace Solitaire.Leaderboard.Controller
             }
         }
 
-        void LeaderboardView_OnToggleChanged(int obj)
+        void LeaderboardView_OnToggleChanged(int toggleIndex)
         {
             LeaderboardView.Clear();
-            StaticModel.Billing.GetLeaderboard((LeaderboardProtocol.LeaderboardType)(byte)(2 - obj));
+            StaticModel.Billing.GetLeaderboard((LeaderboardProtocol.LeaderboardType)(2 - toggleIndex));
         }
 
         void LeaderboardView_OnReturnPressed()

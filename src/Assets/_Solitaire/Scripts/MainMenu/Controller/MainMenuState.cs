@@ -81,12 +81,12 @@ namespace Solitaire.MainMenu.Controller
                 {
                     continue;
                 }
-                var type = Array.IndexOf(RoomDefaultParams.Bets, bet);
-                if (type < 0)
+                var tableIndex = Array.IndexOf(RoomDefaultParams.Bets, bet);
+                if (tableIndex < 0)
                 {
                     continue;
                 }
-                counts[type] = count;
+                counts[tableIndex] = count;
             }
             MainMenuView.InitPlayersCount(counts);
         }
@@ -103,7 +103,7 @@ namespace Solitaire.MainMenu.Controller
 
             MainMenuView.OnContinueGamePressed += OnContinueGamePressed;
             MainMenuView.OnFriendsGamePressed += OnFriendsGamePressed;
-            MainMenuView.OnGetCoinsPressed += OnGetMagicPressed;
+            MainMenuView.OnGetCoinsPressed += OnGetCoinsPressed;
             MainMenuView.OnLeaderboardPressed += OnLeaderboardPressed;
             MainMenuView.OnMultiplayerPressed += OnMultiplayerPressed;
             MainMenuView.OnNewGamePressed += OnNewGamePressed;
@@ -118,8 +118,8 @@ namespace Solitaire.MainMenu.Controller
             }
             StaticModel.Init();
             StaticModel.Billing.LoadAvatarTexture(AvatarLoaded);
-            Billing_OnLoggedBilling(StaticModel.Billing.LastResponse);
-            StaticModel.Billing.OnInfoUpdate += Billing_OnLoggedBilling;
+            Billing_OnInfoUpdate(StaticModel.Billing.LastResponse);
+            StaticModel.Billing.OnInfoUpdate += Billing_OnInfoUpdate;
             StaticModel.Billing.LoginBilling();
             InitPhoton();
             MainMenuView.SoundToggle.isOn = MainMenuView.SoundEnabled;
@@ -133,7 +133,7 @@ namespace Solitaire.MainMenu.Controller
             MainMenuView.CanvasGroup.SetEnabled(true);
         }
 
-        void Billing_OnLoggedBilling(AuthenticationProtocol.Response user)
+        void Billing_OnInfoUpdate(AuthenticationProtocol.Response user)
         {
             MainMenuView.PlayerView.Init(Player.GetPlayerFromParams(user));
             StaticModel.Billing.LoadAvatarTexture(AvatarLoaded);
@@ -179,7 +179,7 @@ namespace Solitaire.MainMenu.Controller
 
         public override void Dispose()
         {
-            StaticModel.Billing.OnInfoUpdate -= Billing_OnLoggedBilling;
+            StaticModel.Billing.OnInfoUpdate -= Billing_OnInfoUpdate;
 
             NetworkingPeerExtension.OnRoomInfoUpdate = null;
 
@@ -340,7 +340,7 @@ namespace Solitaire.MainMenu.Controller
             ScreenManager.GoToScene(Scenes.LeaderboardScene);
         }
 
-        private void OnGetMagicPressed()
+        private void OnGetCoinsPressed()
         {
             StartCoroutine(BlockForTime());
             AdController.Instance.ShowRewarded();
