@@ -123,7 +123,7 @@ namespace Example
                     int size = ArraySizes.TryGetValue(f.Name, out var s) ? s : Solitaire.Network.Property.RoomDefaultParams.Bets.Length;
                     var arr = Array.CreateInstance(e, size);
                     for (int i = 0; i < size; i++)
-                        arr.SetValue(e == typeof(Color) ? (object)Color.white : Create(e, owner, f.Name + i, shared, new Vector3(i * 100, 0, 0)), i);
+                        arr.SetValue(e == typeof(Color) ? Color.white : Create(e, owner, f.Name + i, shared, new Vector3(i * 100, 0, 0)), i);
                     f.SetValue(owner, arr);
                 }
                 else if (IsSceneType(t) && (f.GetValue(owner) as UnityEngine.Object) == null)

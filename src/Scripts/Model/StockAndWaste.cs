@@ -33,10 +33,8 @@ namespace Solitaire.Game.Model
 
 		public Card GetMagicCard (int index)
 		{
-			Card c;
 			bool isStock = index < stock.Count;
-			var all = GetAllCards ();
-			c = all [index];
+			Card c = GetAllCards () [index];
 			if (isStock)
 				stock.GetLinkedList ().Remove (c);
 			else

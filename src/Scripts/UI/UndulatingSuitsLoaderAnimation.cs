@@ -22,7 +22,7 @@ namespace Solitaire.Global.View
         {
             for(int i = 0; i < images.Length; i++)
             {
-                var tween = images[i].transform.DOScale(endScale, halfDuration).ChangeStartValue(startScale).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo).Goto(i * delay, true);
+                images[i].transform.DOScale(endScale, halfDuration).ChangeStartValue(startScale).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo).Goto(i * delay, true);
             }
         }
 

@@ -230,8 +230,7 @@ namespace Solitaire.Network
 
 		public static bool SendGameEvent<T>(byte eventKey, T val)
 		{
-			var property = GetEventTable(new byte[] { eventKey }, new object[] { val });
-			return SendGameEvent(property);
+			return SendGameEvent(GetEventTable(new byte[] { eventKey }, new object[] { val }));
 		}
 
 		public static bool SendGameEvent(Hashtable table)

@@ -27,12 +27,10 @@ namespace Solitaire.Game.View
             for (int i = 0; i < Cards.Length; i++)
             {
                 Cards[i] = new List<CardView>();
-                for (int j = 1; j <= (byte)foundation.GetCardRank((Suit)(byte)i); j++)
+                for (int j = 1; j <= (byte)foundation.GetCardRank((Suit)i); j++)
                 {
-                    Card crd = new Card((Suit)(byte)i, (Rank)(byte)j);
-                    
                     var cardView = cardPool.GetObject(CardPlaces[i]);
-                    cardView.Card = crd;
+                    cardView.Card = new Card((Suit)i, (Rank)j);
                     cardView.transform.position = CardPlaces[i].position;
                     cardView.CardPlace = this;
 

@@ -75,10 +75,8 @@ namespace Solitaire.Game.View
 
         public CardView GetMagicCard(int index)
         {
-            CardView card;
             bool fromStock = index < stockCards.Count;
-            var allCards = GetAllCards();
-            card = allCards[index];
+            CardView card = GetAllCards()[index];
             if(fromStock)
             {
                 stockCards.GetLinkedList().Remove(card);

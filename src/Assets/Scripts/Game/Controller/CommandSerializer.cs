@@ -9,37 +9,37 @@ namespace Solitaire.Game.Controller
 
         public void ProcessCommand(MagicCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{1};
+            LastCommand = new byte[]{(byte)CommandCode.MAGIC};
         }
 
         public void ProcessCommand(FoundationFromTableauCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{2, (byte)command.Tableau, (byte)command.Suit, (byte)(command.ChangeShowIndex ? 1 : 0)};
+            LastCommand = new byte[]{(byte)CommandCode.FOUNDATION_FROM_TABLEAU, (byte)command.Tableau, (byte)command.Suit, (byte)(command.ChangeShowIndex ? 1 : 0)};
         }
 
         public void ProcessCommand(FoundationFromWasteCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{3, (byte)command.Suit};
+            LastCommand = new byte[]{(byte)CommandCode.FOUNDATION_FROM_WASTE, (byte)command.Suit};
         }
 
         public void ProcessCommand(MoveCardStackCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{4, (byte)command.FromTableau, (byte)command.ToTableau, (byte)command.FromIndex, (byte)command.ToIndex, (byte)(command.ChangeShowIndex ? 1 : 0)};
+            LastCommand = new byte[]{(byte)CommandCode.MOVE_CARD_STACK, (byte)command.FromTableau, (byte)command.ToTableau, (byte)command.FromIndex, (byte)command.ToIndex, (byte)(command.ChangeShowIndex ? 1 : 0)};
         }
 
         public void ProcessCommand(NextStockCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{5};
+            LastCommand = new byte[]{(byte)CommandCode.NEXT_STOCK};
         }
 
         public void ProcessCommand(StackFromWasteCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{6, (byte)command.Tableau};
+            LastCommand = new byte[]{(byte)CommandCode.STACK_FROM_WASTE, (byte)command.Tableau};
         }
 
         public void ProcessCommand(StackFromFoundationCommand command, CommandStatus status)
         {
-            LastCommand = new byte[]{7, (byte)command.Suit, (byte)command.Tableau};
+            LastCommand = new byte[]{(byte)CommandCode.STACK_FROM_FOUNDATION, (byte)command.Suit, (byte)command.Tableau};
         }
 
         public IGameCommand CommandFromBytes(byte[] bytes)

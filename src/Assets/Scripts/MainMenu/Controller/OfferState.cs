@@ -96,7 +96,7 @@ namespace Solitaire.MainMenu.Controller
 		{
 			IAP.IAPComponent.Instance.OnPurchaseReceipt += IAPComponent_Instance_OnPurchaseReceipt;
 			IAP.IAPComponent.Instance.OnPurchaseFailedEvent += IAPComponent_Instance_OnPurchaseFailedEvent;
-			IAP.IAPComponent.Instance.BuyConsumable(index + 6);
+			IAP.IAPComponent.Instance.BuyConsumable(index + IAP.IAPComponent.Quantities.Length);
         }
 
 		void IAPComponent_Instance_OnPurchaseFailedEvent(string obj)

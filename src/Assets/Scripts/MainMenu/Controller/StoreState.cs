@@ -33,7 +33,6 @@ namespace Solitaire.MainMenu.Controller
 			StoreView.OnContinuePressed += StoreView_OnContinuePressed;
 			StoreView.OnFreeCoinsPressed += StoreView_OnFreeCoinsPressed;
 			StoreView.OnRestorePurchasesPressed += StoreView_OnRestorePurchasesPressed;
-            StoreView.RestorePurchasesButton.gameObject.SetActive(false);
 			StoreView.RestorePurchasesButton.gameObject.SetActive(false);
 		}
 

@@ -38,8 +38,7 @@ namespace Solitaire.Game.Model.Commands
 
 			for (int i = 0; i < g.TableauPiles.Length && searching; i++) {
 				for (int j = 0; j < g.TableauPiles [i].CardsCount && searching; j++) {
-					Card ca = g.TableauPiles [i] [j];
-					if (ca == needed) {
+					if (g.TableauPiles [i] [j] == needed) {
 						c = g.TableauPiles [i].TakeMagicCard (j);
 						Tableau = i;
 						Index = j;

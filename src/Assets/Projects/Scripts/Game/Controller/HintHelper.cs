@@ -132,7 +132,7 @@ namespace Solitaire.Game.Controller
             {
                 for (int i = 0; i < controller.GameView.FoundationView.CardPlaces.Length; ++i)
                 {
-                    Card c = controller.Game.Foundation.GetCard((Suit)(byte)i);
+                    Card c = controller.Game.Foundation.GetCard((Suit)i);
                     if (c != null)
                     {
                         var index = controller.Game.AllStackableTableauIndex(c);
